@@ -1,0 +1,10 @@
+namespace PriviTia.Hash
+{
+    public interface ICustomChecksum
+    {
+        /// <summary>
+        /// Custom checksum over the implementer's contents.
+        /// </summary>
+        uint GetChecksum();
+    }
+}

@@ -1,0 +1,10 @@
+namespace PriviTia
+{
+    public interface IAssetsComponent
+    {
+        /// <summary>
+        /// Identifier string for this assets component.
+        /// </summary>
+        string assetsCompId { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace PriviTia
+{
+    public interface IBytes
+    {
+        /// <summary>
+        /// Size of the data in bytes.
+        /// </summary>
+        int size { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace PriviTia
+{
+    public interface IUnityTransformChangedHandler
+    {
+        /// <summary>
+        /// Called after the Unity transform changed.
+        /// </summary>
+        void OnUnityTransformChanged();
+    }
+}

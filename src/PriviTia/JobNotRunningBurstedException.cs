@@ -1,0 +1,7 @@
+using System;
+
+namespace PriviTia {
+	public class JobNotRunningBurstedException : Exception {
+		public JobNotRunningBurstedException(string msg):base(msg){}
+	}
+}

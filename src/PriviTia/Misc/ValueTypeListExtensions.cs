@@ -1,0 +1,79 @@
+using Unity.Mathematics;
+
+namespace PriviTia.Misc
+{
+    public static class ValueTypeListExtensions
+    {
+        /// <summary>
+        /// Fisher-Yates shuffle over the first Count items. The list is passed by value, so the
+        /// caller's copy is never reordered.
+        /// </summary>
+        public static void Randomize<T>(this ValueTypeList2<T> array, ref Random r) where T : struct
+        {
+            int n = array.Count;
+
+            // Lists of zero or one item are left as they are, and the random source is not
+            // advanced.
+            while (n > 1)
+            {
+                --n;
+
+                // The upper bound is exclusive, so k falls in 0..n and an item may stay in place;
+                // for Count 4 the draws cover 0..3, 0..2 and 0..1.
+                int k = r.NextInt(0, n + 1);
+
+                T value = array[k];
+                array[k] = array[n];
+                array[n] = value;
+            }
+        }
+
+        public static void Randomize<T>(this ValueTypeList4<T> array, ref Random r) where T : struct
+        {
+            int n = array.Count;
+
+            while (n > 1)
+            {
+                --n;
+
+                int k = r.NextInt(0, n + 1);
+
+                T value = array[k];
+                array[k] = array[n];
+                array[n] = value;
+            }
+        }
+
+        public static void Randomize<T>(this ValueTypeList8<T> array, ref Random r) where T : struct
+        {
+            int n = array.Count;
+
+            while (n > 1)
+            {
+                --n;
+
+                int k = r.NextInt(0, n + 1);
+
+                T value = array[k];
+                array[k] = array[n];
+                array[n] = value;
+            }
+        }
+
+        public static void Randomize<T>(this ValueTypeList16<T> array, ref Random r) where T : struct
+        {
+            int n = array.Count;
+
+            while (n > 1)
+            {
+                --n;
+
+                int k = r.NextInt(0, n + 1);
+
+                T value = array[k];
+                array[k] = array[n];
+                array[n] = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using Unity.Collections;
+using UnityEngine;
+using UnityEngine.Profiling;
+
+/// <summary>
+/// Utility class that uses the ProfileRecorder API and accumulates the results
+/// in a dictionary. You can the Get the total accumulated value after a certain range
+/// and clear the stats.
+/// </summary>
+public static class ProfilerAccumulator
+{
+    /// <summary>
+    /// The name reads as nanos-to-ms, but the value is a divisor: 3,000,000 ns / 1e6 = 3 ms.
+    /// </summary>
+    private const double NANO_TO_MILLISECOND = 1000000.0f;
+    private static Dictionary<string, Recorder> _recorders = new Dictionary<string, Recorder>();
+    private static List<string> _labels = new List<string>();
+
+    public static void Record(string label)
+    {
+        // Recorders are only made in debug builds, so GetResult throws for any label in a release
+        // build.
+        if (Debug.isDebugBuild && !_recorders.ContainsKey(label))
+        {
+            var recorder = Recorder.Get(label);
+            recorder.enabled = true;
+            _recorders[label] = recorder;
+            _labels.Add(label);
+        }
+    }
+    public static void Record(CustomSampler sampler)
+    {
+        Record(sampler.name);
+    }
+    public struct RecordedResult : System.IComparable<RecordedResult>
+    {
+        public string label;
+        public int count;
+        public double result;
+        public RecordedResult(string label, int count, double result)
+        {
+            this.label = label;
+            this.count = count;
+            this.result = result;
+        }
+
+        public int CompareTo(RecordedResult other)
+        {
+            return result.CompareTo(other.result);
+        }
+    }
+    public static RecordedResult GetResult(string label)
+    {
+        // Throws KeyNotFoundException for a label never passed to Record.
+        var recorder = _recorders[label];        
+        return new RecordedResult(label, recorder.sampleBlockCount, recorder.elapsedNanoseconds / NANO_TO_MILLISECOND); ;
+    }
+    public static RecordedResult GetResult(CustomSampler sampler)
+    {
+        return GetResult(sampler.name);
+    }
+    /// <summary>
+    /// Appends to the caller's list rather than clearing it, then orders by total time, longest
+    /// first.
+    /// </summary>
+    public static void GetResults(List<RecordedResult> results)
+    {
+        for (int i = 0; i < _labels.Count; i++)
+        {
+            results.Add(GetResult(_labels[i]));
+        }
+        results.Sort();
+        results.Reverse();
+    }
+    public static CustomSampler GetSamplerAndRecord(string label)
+    {
+        var sampler = CustomSampler.Create(label);
+        Record(sampler);
+        return sampler;
+    }
+}
