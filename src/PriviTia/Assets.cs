@@ -511,6 +511,15 @@ namespace PriviTia
             handle = AssetHandle<T>.invalid;
             return false;
         }
+
+        /// <summary>
+        /// Tries to get the asset handle for the asset of the given GameObject: the GameObject itself when T is GameObject, else its component of type T.
+        /// </summary>
+        public static bool TryGet(GameObject obj, out AssetHandle<T> handle)
+        {
+            T asset = obj as T ?? (obj != null ? obj.GetComponent<T>() : null);
+            return TryGet(asset, out handle);
+        }
         
         /// <summary>
         /// Tries to get the asset handle for the asset with the given path. This acts as a bidirectional lookup. If the asset has no registered handle, or path is null, this will fail.

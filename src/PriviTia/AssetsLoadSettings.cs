@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Unity.Collections;
 using UnityEngine.UI;
-using PriviTia.Networking;
 
 namespace PriviTia
 {

@@ -20,6 +20,14 @@ namespace PriviTia {
 		}
 
 		/// <summary>
+		/// Hands a line traced from a job's worker thread to the Tracer.
+		/// </summary>
+		public static void Trace(string message, int threadIndex) {
+			VerifyThreadIndex(threadIndex);
+			Tracer.Trace(message);
+		}
+
+		/// <summary>
 		/// This serves only as the key type for the shared static slot.
 		/// </summary>
 		private class Context {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using Unity.Collections;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace PriviTia
 {

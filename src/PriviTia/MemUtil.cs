@@ -329,7 +329,7 @@ namespace PriviTia
         /// compare unequal when padding bytes differ; float 0.0 and -0.0 differ, while NaN can
         /// match itself.
         /// </summary>
-        public static unsafe bool StructCmp<T>(T s1, T s2)
+        public static unsafe bool StructCmp<T>(this T s1, T s2)
         where T : struct
         {
             // Both arguments are copies on this stack frame, so taking their addresses needs no

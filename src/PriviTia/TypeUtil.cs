@@ -10,7 +10,7 @@ namespace PriviTia
 {
 	public static class TypeUtil {
 		[Pure]
-		public static bool Implements(Type type, Type implements) {
+		public static bool Implements(this Type type, Type implements) {
 			// Open generic definitions never pass IsAssignableFrom for closed types, so for these
 			// the interfaces are matched by their definition instead.
 			if(implements.IsGenericTypeDefinition) 

@@ -633,7 +633,7 @@ namespace PriviTia.Math
 		{
 			bounds gridBounds = new bounds();
 			// For example, cell (2,-1) with size 4 spans (8,-4) to (12,0).
-			gridBounds.SetMinMax(gridSize * gridCell, gridSize * (gridCell + new int2(1, 1)));
+			gridBounds.SetMinMax(gridSize * (float2)gridCell, gridSize * (float2)(gridCell + new int2(1, 1)));
 			return gridBounds;
 		}
 	

@@ -14,11 +14,11 @@ namespace PriviTia.Serialization
 
         void AdvancePosition(int numOfBytes);
 
-        T ReadValue<T>() where T : unmanaged;
+        T ReadValue<T>() where T : struct;
 
         /// <summary>
         /// Skips the size of T without reading it.
         /// </summary>
-        void AdvanceValue<T>() where T : unmanaged;
+        void AdvanceValue<T>() where T : struct;
     }
 }

@@ -349,7 +349,7 @@ namespace PriviTia.Serialization
         
         public static unsafe void WritePriorityQueue<TW, T>(this TW writer, UnsafeNativePriorityQueue<T> queue) 
             where TW : IBinaryWriter
-            where T : struct, IComparable<T>
+            where T : unmanaged, IComparable<T>
         {
             writer.WriteValue(queue.type);
             writer.WriteValue(queue.Count);
@@ -360,7 +360,7 @@ namespace PriviTia.Serialization
         }
         public static unsafe void ReadPriorityQueue<TR, T>(this TR reader, UnsafeNativePriorityQueue<T> queue) 
             where TR : IBinaryReader
-            where T : struct, IComparable<T>
+            where T : unmanaged, IComparable<T>
         {
             queue.SetType(reader.ReadValue<PriorityQueueType>());
             int size = reader.ReadValue<TR, int>();

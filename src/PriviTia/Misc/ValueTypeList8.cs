@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using Unity.Collections.LowLevel.Unsafe;
+using JetBrains.Annotations;
+using UnityEngine;
+using System.Diagnostics;
+using Debug = UnityEngine.Debug;
+using BurstDiscardAttribute = Unity.Burst.BurstDiscardAttribute;
+
+namespace PriviTia.Misc
+{
+    /// <summary>
+    /// Up to eight items stored inline; _value0 to _value7 are treated as one array starting at
+    /// _value0, so field order matters.
+    /// </summary>
+    [Serializable, DebuggerDisplay("Length = {Count}")]
+    public struct ValueTypeList8<T> : IEquatable<ValueTypeList8<T>>, IValueTypeList<T> where T : struct
+    {
+        [SerializeField]
+        private T _value0;
+
+        [SerializeField]
+        private T _value1;
+
+        [SerializeField]
+        private T _value2;
+
+        [SerializeField]
+        private T _value3;
+
+        [SerializeField]
+        private T _value4;
+
+        [SerializeField]
+        private T _value5;
+
+        [SerializeField]
+        private T _value6;
+
+        [SerializeField]
+        private T _value7;
+
+        public int maxSize
+        {
+            get
+            {
+                return MAX_SIZE;
+            }
+        }
+
+        public unsafe T this[int index]
+        {
+            get
+            {
+                // No bounds check: any index is read from raw memory, including slots at or past
+                // Count.
+                return UnsafeUtility.ReadArrayElement<T>(UnsafeUtility.AddressOf(ref _value0), index);
+            }
+            set
+            {
+                UnsafeUtility.WriteArrayElement(UnsafeUtility.AddressOf(ref _value0), index, value);
+            }
+        }
+
+        public const int MAX_SIZE = 8;
+
+        [SerializeField]
+        private int _count;
+
+        #region getters
+
+        public int Count
+        {
+            get
+            {
+                return _count;
+            }
+        }
+
+        public bool IsReadOnly
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public bool IsFull
+        {
+            get
+            {
+                return _count == MAX_SIZE;
+            }
+        }
+
+        public int MaxSize
+        {
+            get
+            {
+                return MAX_SIZE;
+            }
+        }
+
+        #endregion
+
+        #region constructors
+
+        public ValueTypeList8([NotNull] T[] arr)
+        {
+            this = default(ValueTypeList8<T>);
+
+            // Each item goes through Add, which does not check capacity, so the input must hold at
+            // most eight items.
+            AddRange(arr);
+        }
+
+        public ValueTypeList8([NotNull] List<T> list)
+        {
+            this = default(ValueTypeList8<T>);
+
+            AddRange(list);
+        }
+
+        #endregion
+
+        #region IList
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            for (int i = 0; i < _count; ++i)
+                yield return this[i];
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        public unsafe void Add([NotNull] T item)
+        {
+            // Writes at _count with no capacity check; adding to a full list writes past the last
+            // slot.
+            UnsafeUtility.WriteArrayElement(UnsafeUtility.AddressOf(ref _value0), _count, item);
+
+            _count++;
+        }
+
+        public void AddRange([NotNull] T[] arr)
+        {
+            int len = arr.Length;
+
+            for (int i = 0; i < len; ++i)
+                Add(arr[i]);
+        }
+
+        public void AddRange([NotNull] List<T> list)
+        {
+            int len = list.Count;
+
+            for (int i = 0; i < len; ++i)
+                Add(list[i]);
+        }
+
+        public void Clear()
+        {
+            // Only resets the count. Stale values stay in the slots but sit outside the range that
+            // equality and hashing read.
+            _count = 0;
+        }
+
+        public bool Contains([NotNull] T item)
+        {
+            return IndexOf(item) != NO_INDEX;
+        }
+
+        public unsafe void CopyTo([NotNull] T[] array, int arrayIndex)
+        {
+            void* ptr = UnsafeUtility.AddressOf(ref _value0);
+
+            for (int i = 0; i < _count; ++i)
+                array[arrayIndex + i] = UnsafeUtility.ReadArrayElement<T>(ptr, i);
+        }
+
+        public bool Remove([NotNull] T item)
+        {
+            int index = IndexOf(item);
+            if (index != NO_INDEX)
+            {
+                RemoveAt(index);
+                return true;
+            }
+
+            return false;
+        }
+
+        #endregion
+
+        #region IList<T>
+
+        public int IndexOf([NotNull] T item)
+        {
+            for (int i = 0; i < _count; ++i)
+                if (MemUtil.StructCmp(item, this[i]))
+                    return i;
+            return NO_INDEX;
+        }
+
+        /// <summary>
+        /// Removed from Burst code and from builds without ENABLE_GG_SAFETY_CHKS, so it throws only
+        /// in checked managed code.
+        /// </summary>
+        [BurstDiscard, Conditional("ENABLE_GG_SAFETY_CHKS")]
+        public void CheckNoPadding()
+        {
+            if (!TypeVerifyUtil.HasNoPadding<T>())
+                throw new InvalidOperationException($"{typeof(T)} contains padding, can't get index! Padding Count: {TypeVerifyUtil.GetPaddingCount<T>()}");
+        }
+
+        public unsafe void Insert(int index, [NotNull] T item)
+        {
+            int sizeOfT = UnsafeUtility.SizeOf<T>();
+            byte* ptr = ((byte*)UnsafeUtility.AddressOf(ref _value0)) + index * sizeOfT;
+
+            // Shifts the tail up one slot before the count grows; MemMove handles the overlap, and
+            // a full list overflows its storage.
+            UnsafeUtility.MemMove(ptr + sizeOfT, ptr, sizeOfT * (_count - index));
+
+            _count++;
+
+            // Written after the shift so the new item is not overwritten.
+            this[index] = item;
+        }
+
+        public unsafe void RemoveAt(int index)
+        {
+            int sizeOfT = UnsafeUtility.SizeOf<T>();
+
+            byte* ptr = ((byte*)UnsafeUtility.AddressOf(ref _value0)) + index * sizeOfT;
+
+            void* src = ptr + sizeOfT;
+
+            // Moves the Count-index-1 items after index down one slot; for Count 8 and index 2 it
+            // moves five items.
+            UnsafeUtility.MemMove(ptr, src, sizeOfT * (_count - index - 1));
+
+            _count--;
+        }
+
+        /// <summary>
+        /// O(1) removal that moves the last item into the gap, so item order is not kept.
+        /// </summary>
+        public void UnstableRemoveAt(int index)
+        {
+            this[index] = this[_count - 1];
+
+            _count--;
+        }
+
+        #endregion
+
+        #region object
+
+        public unsafe bool Equals(ValueTypeList8<T> other)
+        {
+            if (_count != other._count)
+                return false;
+
+            // Compares only the first Count items byte for byte, so padding bytes inside T can
+            // make equal values compare unequal.
+            return UnsafeUtility.MemCmp(UnsafeUtility.AddressOf(ref _value0), UnsafeUtility.AddressOf(ref other._value0), _count * UnsafeUtility.SizeOf<T>()) == 0;
+        }
+
+        public override unsafe int GetHashCode()
+        {
+            int hashCode = 0;
+
+            void* p = UnsafeUtility.AddressOf(ref _value0);
+            for (int i = 0; i < _count; ++i)
+            {
+                T item = UnsafeUtility.ReadArrayElement<T>(p, i);
+
+                // Order-sensitive mix; an empty list hashes to 0. For hashes a then b the result
+                // is (a*397)^b, and it may wrap around.
+                hashCode = (hashCode * HASHCODE_MULTIPLIER) ^ item.GetHashCode();
+            }
+
+            return hashCode;
+        }
+
+        private const int HASHCODE_MULTIPLIER = 397;
+
+        #endregion
+
+        private const int NO_INDEX = -1;
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for Unity.Mathematics.float4 (a library): a four-component float vector, used as a
+// quaternion copy and as a matrix column.
+using System;
+
+namespace Unity.Mathematics
+{
+    [Serializable]
+    public struct float4
+    {
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public float4(float x, float y, float z, float w)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+            this.w = w;
+        }
+    }
+}
