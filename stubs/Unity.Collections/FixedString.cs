@@ -38,7 +38,7 @@ namespace Unity.Collections
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    public unsafe struct FixedString64 : IEquatable<FixedString64>, IComparable<FixedString64>
+    public unsafe struct FixedString64 : IEquatable<FixedString64>
     {
         public const int UTF8MaxLengthInBytes = 62;
 
@@ -67,12 +67,6 @@ namespace Unity.Collections
         [UnscopedRef]
         private ReadOnlySpan<byte> Content => Buffer.Slice(0, utf8LengthInBytes);
 
-        /// <summary>The first byte; valid while this string stays where it is.</summary>
-        public byte* GetUnsafePtr()
-        {
-            return (byte*)Unsafe.AsPointer(ref bytes[0]);
-        }
-
         public bool Equals(FixedString64 other)
         {
             return Content.SequenceEqual(other.Content);
@@ -86,21 +80,6 @@ namespace Unity.Collections
         public override int GetHashCode()
         {
             return FixedStringUtf8.Hash(Content);
-        }
-
-        public int CompareTo(FixedString64 other)
-        {
-            return Content.SequenceCompareTo(other.Content);
-        }
-
-        public static bool operator ==(FixedString64 a, FixedString64 b)
-        {
-            return a.Equals(b);
-        }
-
-        public static bool operator !=(FixedString64 a, FixedString64 b)
-        {
-            return !a.Equals(b);
         }
 
         public override string ToString()
@@ -199,75 +178,13 @@ namespace Unity.Collections
         }
     }
 
+    /// <summary>The project only holds it as a field: the storage alone.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public unsafe struct FixedString4096 : IEquatable<FixedString4096>, IComparable<FixedString4096>
+    public unsafe struct FixedString4096
     {
         public const int UTF8MaxLengthInBytes = 4094;
 
         private ushort utf8LengthInBytes;
         private fixed byte bytes[UTF8MaxLengthInBytes];
-
-        public FixedString4096(string source)
-        {
-            this = default;
-            FixedStringUtf8.Append(Buffer, ref utf8LengthInBytes, source, nameof(FixedString4096));
-        }
-
-        public static implicit operator FixedString4096(string source)
-        {
-            return new FixedString4096(source);
-        }
-
-        /// <summary>The length in UTF-8 bytes.</summary>
-        public int Length => utf8LengthInBytes;
-
-        public bool IsEmpty => utf8LengthInBytes == 0;
-
-        [UnscopedRef]
-        private Span<byte> Buffer => MemoryMarshal.CreateSpan(ref bytes[0], UTF8MaxLengthInBytes);
-
-        [UnscopedRef]
-        private ReadOnlySpan<byte> Content => Buffer.Slice(0, utf8LengthInBytes);
-
-        /// <summary>The first byte; valid while this string stays where it is.</summary>
-        public byte* GetUnsafePtr()
-        {
-            return (byte*)Unsafe.AsPointer(ref bytes[0]);
-        }
-
-        public bool Equals(FixedString4096 other)
-        {
-            return Content.SequenceEqual(other.Content);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is FixedString4096 other && Equals(other);
-        }
-
-        public override int GetHashCode()
-        {
-            return FixedStringUtf8.Hash(Content);
-        }
-
-        public int CompareTo(FixedString4096 other)
-        {
-            return Content.SequenceCompareTo(other.Content);
-        }
-
-        public static bool operator ==(FixedString4096 a, FixedString4096 b)
-        {
-            return a.Equals(b);
-        }
-
-        public static bool operator !=(FixedString4096 a, FixedString4096 b)
-        {
-            return !a.Equals(b);
-        }
-
-        public override string ToString()
-        {
-            return Encoding.UTF8.GetString(Content);
-        }
     }
 }
