@@ -1,12 +1,9 @@
 using UnityEngine;
 
-/// <summary>
-/// Awake is empty, so this component has no effect at present.
-/// </summary>
 public class HideOnConsoles : MonoBehaviour
 {
     void Awake()
     {
-
+        if (Application.isConsolePlatform) gameObject.SetActive(false);
     }
 }

@@ -14,9 +14,6 @@ namespace PriviTia
     [Serializable]
     public class AssetReferenceScene : AssetReference
     {
-        /// <summary>
-        /// Accepts nothing, since both overrides return false for every asset.
-        /// </summary>
         public AssetReferenceScene(string guid) : base(guid) { }
 
         public override bool ValidateAsset(UnityEngine.Object obj)
@@ -26,7 +23,7 @@ namespace PriviTia
 
         public override bool ValidateAsset(string path)
         {
-            return false;
+            return path.EndsWith(".unity");
         }
     }
 }
