@@ -4,6 +4,7 @@ public class HideOnConsoles : MonoBehaviour
 {
     void Awake()
     {
-        if (Application.isConsolePlatform) gameObject.SetActive(false);
+        if (Application.isConsolePlatform)
+            gameObject.SetActive(false);
     }
 }
