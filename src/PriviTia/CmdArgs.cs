@@ -55,7 +55,8 @@ namespace PriviTia
 		}
 		
 		/// <summary>
-		/// Attempts to get the argument value as an arbitrary type.
+		/// Attempts to get the argument value as an arbitrary type. Returns false if the argument is
+		/// missing or its value does not convert.
 		/// </summary>
 		public static bool TryGetArgument<T>(string argName, out T value)
 		{
@@ -74,6 +75,7 @@ namespace PriviTia
 			catch (Exception e)
 			{
 				Debug.LogException(e);
+				return false;
 			}
 			
 			return true;
