@@ -55,8 +55,7 @@ namespace PriviTia
 		}
 		
 		/// <summary>
-		/// Attempts to get the argument value as an arbitrary type. Returns false if the argument is
-		/// missing or its value does not convert.
+		/// Attempts to get the argument value as an arbitrary type.
 		/// </summary>
 		public static bool TryGetArgument<T>(string argName, out T value)
 		{
