@@ -84,15 +84,17 @@ public abstract class StringCategoryDatabaseBase<IdType> : ScriptableObject wher
         CheckCache();
         return allStrings;
     }
-    /// <summary>
-    /// Returns the invalid id and adds nothing.
-    /// </summary>
     public IdType AddNewEntry(string str)
     {
-        return default(IdType);
+        CheckCache();
+        IdType id = GetNextId();
+        databaseEntries.Add(new StringCategoryEntry(id, str));
+        UpdateCache();
+        return id;
     }
     public void MigrateEntries(List<PriviTia.StringDatabaseBase<IdType>.StringEntry> entries)
     {
+        databaseEntries.AddRange(entries.ConvertAll(entry => new StringCategoryEntry(entry.id, entry.str)));
     }
 
     public void CheckCache()

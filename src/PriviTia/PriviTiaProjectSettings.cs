@@ -30,7 +30,7 @@ namespace PriviTia
         /// </summary>
         public static string[] GetTestFolders()
         {
-            return GetProjectSettingsData().testFolders;
+            return GetProjectSettingsData()?.testFolders;
         }
     
         #region Cache Values

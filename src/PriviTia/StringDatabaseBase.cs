@@ -40,6 +40,20 @@ namespace PriviTia
 
             public void MigrateCategoryOverride()
             {
+                List<StringEntry> entries = Resources.LoadAll<StringDatabaseBase<T>>("")[0]._databaseEntries;
+                string category = overrideFile.category;
+
+                overrideFile.MigrateEntries(entries.FindAll(entry => entry.category == category));
+
+                for(int i=0; i < entries.Count; ++i)
+                {
+                    if(entries[i].category == category)
+                    {
+                        entries[i] = new StringEntry(entries[i].id, "-removed-", "");
+                    }
+                }
+
+                UpdateCache();
             }
         }
         #endregion Settings
@@ -116,7 +130,35 @@ namespace PriviTia
     
         public static T AddNewEntry(string category, string str)
         {
-            return default;
+            CheckCache();
+
+            T id;
+            if(_categoryOverrides.TryGetValue(category, out StringCategoryDatabaseBase<T> overrideFile))
+            {
+                if(overrideFile.TryGetId(str, out id))
+                {
+                    return id;
+                }
+
+                id = overrideFile.AddNewEntry(str);
+            }
+            else
+            {
+                if(_stringToId.TryGetValue(str, out id))
+                {
+                    return id;
+                }
+
+                StringDatabaseBase<T> database = Resources.LoadAll<StringDatabaseBase<T>>("")[0];
+                database.OnAddEntry();
+
+                int last = database._databaseEntries.Count - 1;
+                id = database._databaseEntries[last].id;
+                database._databaseEntries[last] = new StringEntry(id, str, category);
+            }
+
+            UpdateCache();
+            return id;
         }
         
         /// <summary>
