@@ -125,12 +125,14 @@ namespace PriviTia
                 if (!typeof(IAssetsComponent).IsAssignableFrom(typeof(T)))
                 {
                     Debug.LogError($"{TypeUtil.GetFriendlyTypeName<T>()} does not implement {nameof(IAssetsComponent)}! Necessary for assets!");
+                    initialization = AssetsInitialization.None;
                     yield break;
                 }
 
                 if (Assets<GameObject>.initialization < AssetsInitialization.Initialized)
                 {
                     Debug.LogError($"{TypeUtil.GetFriendlyTypeName(typeof(Assets<GameObject>))} is not initialized!");
+                    initialization = AssetsInitialization.None;
                     yield break;
                 }
 
@@ -152,8 +154,10 @@ namespace PriviTia
                         {
                             var other = _assets.Find((o => o.path == entry.path));
                             Debug.LogError($"Duplicate path ({entry.path}) for component {comsOfTypeT[i]}. Asset {other.asset} is already mapped to the path.", comsOfTypeT[i]);
-                            // Leaves initialization at Initializing, so later InitializeAsync
-                            // calls for this type wait indefinitely.
+                            // Back to None, so a later InitializeAsync for this type can
+                            // retry instead of waiting on Initializing.
+                            comIds.Dispose();
+                            initialization = AssetsInitialization.None;
                             yield break;
                         }
 
