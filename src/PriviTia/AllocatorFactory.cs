@@ -188,9 +188,7 @@ namespace PriviTia
         [IgnoreWarning(1371)]
         public static unsafe void Dispose(UnsafeBitArray array)
         {
-            // Always untracked as Persistent, so a Temp bit array is not skipped here as it was on
-            // allocation.
-            RemovePointer((long)GetBitArrayBufferPointer(array), Allocator.Persistent);
+            RemovePointer((long)GetBitArrayBufferPointer(array), array.Allocator);
             array.Dispose();
         }
 
@@ -228,8 +226,7 @@ namespace PriviTia
         [IgnoreWarning(1371)]
         public static unsafe JobHandle Dispose(UnsafeBitArray array, JobHandle handle)
         {
-            // Same Persistent assumption as the synchronous overload.
-            RemovePointer((long)GetBitArrayBufferPointer(array), Allocator.Persistent);
+            RemovePointer((long)GetBitArrayBufferPointer(array), array.Allocator);
             return array.Dispose(handle);
         }
         /// <summary>

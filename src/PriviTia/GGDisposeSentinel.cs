@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using Unity.Collections;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
@@ -46,7 +47,7 @@ namespace PriviTia
 		/// </summary>
 		public static void Update(GGDisposeSentinel sentinel, int callSiteStackDepth)
 		{
-			sentinel._stackTrace = null;
+			sentinel._stackTrace = NativeLeakDetection.Mode == NativeLeakDetectionMode.EnabledWithStackTrace ? new StackTrace(callSiteStackDepth + 1, true) : null;
 		}
 		
 		/// <summary>

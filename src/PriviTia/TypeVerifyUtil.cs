@@ -127,7 +127,7 @@ namespace PriviTia {
 				else {
 					var fields = type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
 					for (int i = 0; i < fields.Length; i++) {
-						if (!fields[i].FieldType.IsPrimitive && !fields[i].FieldType.IsEnum && ContainsPointer(fields[i].FieldType)) {
+						if (IsPointer(fields[i].FieldType) || !fields[i].FieldType.IsPrimitive && !fields[i].FieldType.IsEnum && ContainsPointer(fields[i].FieldType)) {
 							result = true;
 							break;
 						}

@@ -6,28 +6,24 @@ namespace PriviTia.Containers
 {
     /// <summary>
     /// Binary heap kept in a NativeList: children of index i sit at 2i+1 and 2i+2, the parent at
-    /// (i-1)/2. The type is kept in native memory too, so copies share it along with the items.
+    /// (i-1)/2.
     /// </summary>
     public struct NativePriorityQueue<T> : IDisposable where T : struct, IComparable<T>
     {
-        public PriorityQueueType type => _type.GetValue();
+        public PriorityQueueType type { get; private set; }
 
         NativeList<T> _tree;
-
-        NativeItem<PriorityQueueType> _type;
 
         public NativePriorityQueue(PriorityQueueType type, int initialCapacity, Allocator allocator)
         {
             this._tree = new NativeList<T>(initialCapacity, allocator);
-            this._type = new NativeItem<PriorityQueueType>(allocator);
-            this._type.SetValue(type);
+            this.type = type;
         }
 
         public NativePriorityQueue(PriorityQueueType type, Allocator allocator)
         {
             this._tree = new NativeList<T>(allocator);
-            this._type = new NativeItem<PriorityQueueType>(allocator);
-            this._type.SetValue(type);
+            this.type = type;
         }
 
         public int Count
@@ -148,7 +144,7 @@ namespace PriviTia.Containers
             if (Count > 0)
                 throw new InvalidOperationException("Can't set priority queue type while it contains elements");
 
-            _type.SetValue(type);
+            this.type = type;
         }
 
         /// <summary>
@@ -177,7 +173,6 @@ namespace PriviTia.Containers
         public void Dispose()
         {
             _tree.Dispose();
-            _type.Dispose();
         }
     }
 }

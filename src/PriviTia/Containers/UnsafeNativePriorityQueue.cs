@@ -61,13 +61,9 @@ namespace PriviTia.Containers
             }
         }
 
-        /// <summary>
-        /// Length is never negative, so this check never throws; peeking an empty queue falls to
-        /// the list indexer.
-        /// </summary>
         public T Peek()
         {
-            if (_tree.Length < 0)
+            if (_tree.Length == 0)
             {
                 throw new IndexOutOfRangeException();
             }
@@ -77,7 +73,7 @@ namespace PriviTia.Containers
 
         public T Pop()
         {
-            if (_tree.Length < 0)
+            if (_tree.Length == 0)
             {
                 throw new IndexOutOfRangeException();
             }

@@ -214,7 +214,7 @@ namespace PriviTia.Serialization
                 writer.WriteBytes(queue.GetUnsafeReadOnlyPtr(), queue.Count * UnsafeUtility.SizeOf<T>());    
             }
         }
-        public static unsafe void ReadPriorityQueue<TR, T>(this TR reader, NativePriorityQueue<T> queue) 
+        public static unsafe void ReadPriorityQueue<TR, T>(this TR reader, ref NativePriorityQueue<T> queue) 
             where TR : IBinaryReader
             where T : struct, IComparable<T>
         {
@@ -253,14 +253,14 @@ namespace PriviTia.Serialization
         public static unsafe void WriteBitArray<TW>(this TW writer, UnsafeNativeBitArray array) 
             where TW : IBinaryWriter
         {
-            writer.WriteBytes(array.GetUnsafePtr(), array.Length/8);
+            writer.WriteBytes(array.GetUnsafePtr(), (array.Length + 7)/8);
         }
         
         //assumes you're reading into a preallocated native bit array of the same length you serialized
         public static unsafe void ReadBitArray<TW>(this TW reader, UnsafeNativeBitArray array) 
             where TW : IBinaryReader
         {
-            reader.ReadBytes(array.GetUnsafePtr(), array.Length/8);
+            reader.ReadBytes(array.GetUnsafePtr(), (array.Length + 7)/8);
         }
         
         public static void AdvanceBitArray<TR>(this TR reader, int arrayLength) 
@@ -268,7 +268,7 @@ namespace PriviTia.Serialization
         {
             if (arrayLength > 0)
             {
-                reader.AdvancePosition(arrayLength/8);    
+                reader.AdvancePosition((arrayLength + 7)/8);    
             }
         }
         
@@ -358,7 +358,7 @@ namespace PriviTia.Serialization
                 writer.WriteBytes(queue.GetBufferPtr(), queue.Count * UnsafeUtility.SizeOf<T>());    
             }
         }
-        public static unsafe void ReadPriorityQueue<TR, T>(this TR reader, UnsafeNativePriorityQueue<T> queue) 
+        public static unsafe void ReadPriorityQueue<TR, T>(this TR reader, ref UnsafeNativePriorityQueue<T> queue) 
             where TR : IBinaryReader
             where T : unmanaged, IComparable<T>
         {
@@ -384,6 +384,7 @@ namespace PriviTia.Serialization
             where TR : IBinaryReader
             where T : struct, IComparable<T>
         {
+            reader.AdvanceValue<TR, PriorityQueueType>();
             int size = reader.ReadValue<TR, int>();
             if (size > 0)
             {
