@@ -52,6 +52,7 @@ namespace PriviTia {
 			// A fixed buffer is taken whole, because its single visible field covers only the
 			// first element.
 			if (type.IsPrimitive || type.IsValueType && type.Name.Contains("e__FixedBuffer")) return UnsafeUtility.SizeOf(type);
+			if (type.IsPointer) return IntPtr.Size;
 
 			// Reference-type fields are recursed into by their own fields and not counted at
 			// pointer size, so results are meaningful only for unmanaged structs.

@@ -180,6 +180,7 @@ namespace PriviTia.Tests
             Assert.False(TypeVerifyUtil.HasNoPadding<BytePlusInt>());
             Assert.Equal(3, TypeVerifyUtil.GetPaddingCount<BytePlusInt>());
             Assert.True(TypeVerifyUtil.HasNoPadding<TwoInts>());
+            Assert.True(TypeVerifyUtil.HasNoPadding(typeof(HoldsPointer))); // a pointer counts at its size
             Assert.True(TypeVerifyUtil.HasNoPadding<WithFixed>()); // the 6-byte buffer counts whole
 
             Assert.True(TypeVerifyUtil.ContainsPointer<NestsPointer>());
