@@ -5,10 +5,9 @@ namespace PriviTia.Misc
     public static class ValueTypeListExtensions
     {
         /// <summary>
-        /// Fisher-Yates shuffle over the first Count items. The list is passed by value, so the
-        /// caller's copy is never reordered.
+        /// Fisher-Yates shuffle over the first Count items.
         /// </summary>
-        public static void Randomize<T>(this ValueTypeList2<T> array, ref Random r) where T : struct
+        public static void Randomize<T>(this ref ValueTypeList2<T> array, ref Random r) where T : struct
         {
             int n = array.Count;
 
@@ -28,7 +27,7 @@ namespace PriviTia.Misc
             }
         }
 
-        public static void Randomize<T>(this ValueTypeList4<T> array, ref Random r) where T : struct
+        public static void Randomize<T>(this ref ValueTypeList4<T> array, ref Random r) where T : struct
         {
             int n = array.Count;
 
@@ -44,7 +43,7 @@ namespace PriviTia.Misc
             }
         }
 
-        public static void Randomize<T>(this ValueTypeList8<T> array, ref Random r) where T : struct
+        public static void Randomize<T>(this ref ValueTypeList8<T> array, ref Random r) where T : struct
         {
             int n = array.Count;
 
@@ -60,7 +59,7 @@ namespace PriviTia.Misc
             }
         }
 
-        public static void Randomize<T>(this ValueTypeList16<T> array, ref Random r) where T : struct
+        public static void Randomize<T>(this ref ValueTypeList16<T> array, ref Random r) where T : struct
         {
             int n = array.Count;
 
