@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's Debug, Application, Resources and Gizmos (Unity engine, not rebuilt):
-// logs go to Console.Out as one "[Level] message" line and to Application.logMessageReceived; the
-// application is a playing development player whose data folders and console flag the host sets;
+// logs go to Console.Out as one "[Level] message" line (with its context object, if any) and to
+// Application.logMessageReceived; the application is a playing development player whose data
+// folders and console flag the host sets;
 // Resources answers from the assets the host registered (StandInHost.RegisterResource); Gizmos,
 // standing in for the renderer, logs what it would draw.
 using System;
@@ -30,7 +31,7 @@ namespace UnityEngine
 
         public static void Log(object message, Object context)
         {
-            Write(LogType.Log, "Log", Format(message));
+            Write(LogType.Log, "Log", Format(message), context);
         }
 
         public static void LogWarning(object message)
@@ -40,7 +41,7 @@ namespace UnityEngine
 
         public static void LogWarning(object message, Object context)
         {
-            Write(LogType.Warning, "Warning", Format(message));
+            Write(LogType.Warning, "Warning", Format(message), context);
         }
 
         public static void LogError(object message)
@@ -50,7 +51,7 @@ namespace UnityEngine
 
         public static void LogError(object message, Object context)
         {
-            Write(LogType.Error, "Error", Format(message));
+            Write(LogType.Error, "Error", Format(message), context);
         }
 
         /// <summary>Logs "Type: message"; the exception's own stack trace goes to the callback.</summary>
@@ -66,9 +67,10 @@ namespace UnityEngine
             return message == null ? "Null" : message.ToString();
         }
 
-        private static void Write(LogType type, string label, string message)
+        /// <summary>The console line names the context object, as Unity's console selects it.</summary>
+        private static void Write(LogType type, string label, string message, Object context = null)
         {
-            Console.Out.WriteLine("[" + label + "] " + message);
+            Console.Out.WriteLine("[" + label + "] " + message + (context == null ? "" : " [context: " + context + "]"));
             Application.RaiseLogMessage(message, new System.Diagnostics.StackTrace(2, false).ToString(), type);
         }
     }

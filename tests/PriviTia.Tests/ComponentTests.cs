@@ -41,7 +41,12 @@ namespace PriviTia.Tests
                     widget.transform.position = new Vector3(1, 2, 3);
                     StandInHost.DrawGizmos();
                     Assert.True(widget.activeSelf);
-                    widget.SetActive(false);
+                    var output = new System.IO.StringWriter();
+                    var stdout = System.Console.Out;
+                    System.Console.SetOut(output);
+                    try { widget.SetActive(false); } finally { System.Console.SetOut(stdout); }
+                    // The log names the component itself as its context.
+                    Assert.Contains("was disabled [context: Widget (LogOnDisable)]", output.ToString());
 
                     Assert.Contains(("Widget (LogOnDisable) was enabled", LogType.Log), logs.lines);
                     Assert.Contains(("Gizmos.DrawIcon: widget.png at (1.00, 2.00, 3.00)", LogType.Log), logs.lines);
