@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's value types Vector2, Vector3, Vector2Int, Vector3Int, Quaternion,
 // Color and the Mathf helpers (Unity engine, not rebuilt): plain data with the fields and
-// constructors the project uses, printed the way Unity prints them.
+// constructors the project uses; Vector3 prints the way Unity prints it (the gizmo log).
 using System.Globalization;
 
 namespace UnityEngine
@@ -14,11 +14,6 @@ namespace UnityEngine
         {
             this.x = x;
             this.y = y;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
         }
     }
 
@@ -51,11 +46,6 @@ namespace UnityEngine
             this.x = x;
             this.y = y;
         }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0}, {1})", x, y);
-        }
     }
 
     public struct Vector3Int
@@ -69,11 +59,6 @@ namespace UnityEngine
             this.x = x;
             this.y = y;
             this.z = z;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2})", x, y, z);
         }
     }
 
@@ -91,11 +76,6 @@ namespace UnityEngine
             this.z = z;
             this.w = w;
         }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
-        }
     }
 
     public struct Color
@@ -111,11 +91,6 @@ namespace UnityEngine
             this.g = g;
             this.b = b;
             this.a = a;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
         }
     }
 
