@@ -154,8 +154,6 @@ namespace PriviTia
                         {
                             var other = _assets.Find((o => o.path == entry.path));
                             Debug.LogError($"Duplicate path ({entry.path}) for component {comsOfTypeT[i]}. Asset {other.asset} is already mapped to the path.", comsOfTypeT[i]);
-                            // Back to None, so a later InitializeAsync for this type can
-                            // retry instead of waiting on Initializing.
                             comIds.Dispose();
                             initialization = AssetsInitialization.None;
                             yield break;

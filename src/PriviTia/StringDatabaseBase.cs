@@ -149,7 +149,13 @@ namespace PriviTia
                     return id;
                 }
 
-                StringDatabaseBase<T> database = Resources.LoadAll<StringDatabaseBase<T>>("")[0];
+                StringDatabaseBase<T>[] loadedAssets = Resources.LoadAll<StringDatabaseBase<T>>("");
+                if(loadedAssets.Length == 0)
+                {
+                    return invalidId;
+                }
+
+                StringDatabaseBase<T> database = loadedAssets[0];
                 database.OnAddEntry();
 
                 int last = database._databaseEntries.Count - 1;

@@ -172,6 +172,66 @@ public unsafe class SerializationAndContainerTests
     }
 
     [Fact]
+    public void AnEmptySavedMapOrSetEmptiesTheTarget()
+    {
+        var map = new NativeHashMap<int, int>(1, Persistent);
+        var unsafeMap = new UnsafeNativeHashMap<int, int>(1, Persistent);
+        var set = new NativeHashSet<int>(1, Persistent);
+        var unsafeSet = new UnsafeNativeHashSet<int>(1, Persistent);
+        var multi = new NativeMultiHashMap<int, int>(1, Persistent);
+        var writer = new MemoryWriter(Persistent);
+        var reader = new MemoryReader(Persistent);
+        try
+        {
+            writer.WriteHashMap(map);
+            writer.WriteHashMap(unsafeMap);
+            writer.WriteHashSet(set);
+            writer.WriteHashSet(unsafeSet);
+            writer.WriteMultiHashMap(multi);
+            map.Add(99, 99); unsafeMap.Add(99, 99); set.Add(99); unsafeSet.Add(99); multi.Add(99, 99);
+            reader.SetBytes(writer.bytes);
+            reader.ReadHashMap(map);
+            reader.ReadHashMap(unsafeMap);
+            reader.ReadHashSet(set);
+            reader.ReadHashSet(unsafeSet);
+            reader.ReadMultiHashMap(multi);
+
+            Assert.True(reader.isDone);
+            Assert.Equal(new[] { 0, 0, 0, 0, 0 }, new[] { map.Count(), unsafeMap.Count(), set.Count(), unsafeSet.Count(), multi.Count() });
+        }
+        finally
+        {
+            map.Dispose(); unsafeMap.Dispose(); set.Dispose(); unsafeSet.Dispose(); multi.Dispose();
+            writer.Dispose(); reader.Dispose();
+        }
+    }
+
+    [Fact]
+    public void ASavedQueueReplacesWhatTheTargetQueueHeld()
+    {
+        var queue = new NativePriorityQueue<int>(PriorityQueueType.Max, Persistent);
+        var unsafeQueue = new UnsafeNativePriorityQueue<int>(PriorityQueueType.Max, Persistent);
+        var writer = new MemoryWriter(Persistent);
+        var reader = new MemoryReader(Persistent);
+        try
+        {
+            queue.Push(8); unsafeQueue.Push(8);
+            writer.WritePriorityQueue(queue);
+            writer.WritePriorityQueue(unsafeQueue);
+            queue.Push(1); unsafeQueue.Push(1);
+            reader.SetBytes(writer.bytes);
+            reader.ReadPriorityQueue(ref queue);
+            reader.ReadPriorityQueue(ref unsafeQueue);
+
+            Assert.Equal((1, 8, 1, 8), (queue.Count, queue.Peek(), unsafeQueue.Count, unsafeQueue.Peek()));
+        }
+        finally
+        {
+            queue.Dispose(); unsafeQueue.Dispose(); writer.Dispose(); reader.Dispose();
+        }
+    }
+
+    [Fact]
     public void EachAdvanceSkipsWhatItsReadReads()
     {
         var writer = WriteEveryKind();

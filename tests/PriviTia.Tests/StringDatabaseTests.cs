@@ -37,9 +37,10 @@ namespace PriviTia.Tests
         {
             try
             {
-                // With no asset in Resources the refresh only warns.
+                // With no asset in Resources the refresh only warns, and adding gives the invalid id.
                 Assert.Equal(new[] { "Warning: No string database found! Please create" },
                     Logs(ScriptableObject.CreateInstance<StringIntDatabase>().RefreshDatabaseCache));
+                Assert.Equal(0, StringIntDatabase.AddNewEntry("Items", "Axe"));
 
                 StringIntDatabase database = Register<StringIntDatabase, int>();
                 database.RefreshDatabaseCache();

@@ -218,6 +218,7 @@ namespace PriviTia.Serialization
             where TR : IBinaryReader
             where T : struct, IComparable<T>
         {
+            queue.Clear();
             queue.SetType(reader.ReadValue<PriorityQueueType>());
             int size = reader.ReadValue<TR, int>();
             if (size > 0)
@@ -362,6 +363,7 @@ namespace PriviTia.Serialization
             where TR : IBinaryReader
             where T : unmanaged, IComparable<T>
         {
+            queue.Clear();
             queue.SetType(reader.ReadValue<PriorityQueueType>());
             int size = reader.ReadValue<TR, int>();
             if (size > 0)
@@ -453,6 +455,10 @@ namespace PriviTia.Serialization
                 keys.Dispose();
                 values.Dispose();
             }
+            else
+            {
+                map.Clear();
+            }
         }
         
         public static void WriteHashMap<TW, T1, T2>(this TW writer, UnsafeNativeHashMap<T1, T2> map) 
@@ -512,6 +518,10 @@ namespace PriviTia.Serialization
                 
                 keys.Dispose();
                 values.Dispose();
+            }
+            else
+            {
+                map.Clear();
             }
         }
         
@@ -579,6 +589,10 @@ namespace PriviTia.Serialization
                 
                 values.Dispose();
             }
+            else
+            {
+                set.Clear();
+            }
         }
         
         public static void WriteHashSet<TW, T>(this TW writer, UnsafeNativeHashSet<T> set) 
@@ -630,6 +644,10 @@ namespace PriviTia.Serialization
                 }
                 
                 values.Dispose();
+            }
+            else
+            {
+                set.Clear();
             }
         }
         
@@ -702,6 +720,10 @@ namespace PriviTia.Serialization
                 
                 keys.Dispose();
                 values.Dispose();
+            }
+            else
+            {
+                map.Clear();
             }
         }
         
