@@ -56,9 +56,6 @@ namespace Unity.Collections
             return new FixedString64(source);
         }
 
-        /// <summary>The length in UTF-8 bytes.</summary>
-        public int Length => utf8LengthInBytes;
-
         public bool IsEmpty => utf8LengthInBytes == 0;
 
         [UnscopedRef]

@@ -115,16 +115,7 @@ namespace Unity.Collections
             list = UnsafeList.Create(UnsafeUtility.SizeOf<T>(), UnsafeUtility.AlignOf<T>(), initialCapacity, allocator);
         }
 
-        public bool IsCreated => list != null;
-
         public int Length => list->Length;
-
-        /// <summary>Setting it reallocates; it may not go below Length.</summary>
-        public int Capacity
-        {
-            get => list->Capacity;
-            set => list->SetCapacity<T>(value);
-        }
 
         public T this[int index]
         {

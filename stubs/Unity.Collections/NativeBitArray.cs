@@ -14,15 +14,8 @@ namespace Unity.Collections
             bits = new UnsafeBitArray(numBits, allocator, options);
         }
 
-        public bool IsCreated => bits.IsCreated;
-
         /// <summary>The number of bits.</summary>
         public int Length => bits.Length;
-
-        public bool IsSet(int pos)
-        {
-            return bits.IsSet(pos);
-        }
 
         public void Set(int pos, bool value)
         {

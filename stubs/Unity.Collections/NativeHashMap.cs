@@ -99,8 +99,6 @@ namespace Unity.Collections
             map = new UnsafeMultiHashMap<TKey, TValue>(capacity, allocator);
         }
 
-        public bool IsCreated => map.IsCreated;
-
         public int Capacity
         {
             get => map.Capacity;
@@ -149,8 +147,6 @@ namespace Unity.Collections
         {
             map = new UnsafeHashMap<T, byte>(capacity, allocator);
         }
-
-        public bool IsCreated => map.IsCreated;
 
         public int Capacity
         {
@@ -217,8 +213,6 @@ namespace Unity.Collections
             Keys = keys;
             Values = values;
         }
-
-        public int Length => Keys.Length;
 
         public void Dispose()
         {

@@ -35,12 +35,6 @@ namespace Unity.Collections.LowLevel.Unsafe
 
         public bool IsCreated => Ptr != null;
 
-        public bool IsSet(int pos)
-        {
-            CheckRange(pos, 1);
-            return (Ptr[pos >> 6] & (1UL << (pos & 63))) != 0;
-        }
-
         public void Set(int pos, bool value)
         {
             CheckRange(pos, 1);

@@ -112,11 +112,6 @@ namespace Unity.Collections.LowLevel.Unsafe
             return Entries.TryAdd(key, item);
         }
 
-        public bool Remove(TKey key)
-        {
-            return Entries.Remove(key);
-        }
-
         /// <summary>Removes every entry and keeps the capacity.</summary>
         public void Clear()
         {
@@ -372,7 +367,7 @@ namespace Unity.Collections.LowLevel.Unsafe
 
         public ParallelWriter AsParallelWriter()
         {
-            return new ParallelWriter(this);
+            return new ParallelWriter();
         }
 
         /// <summary>Removes every value and keeps the capacity.</summary>
@@ -451,23 +446,9 @@ namespace Unity.Collections.LowLevel.Unsafe
             }
         }
 
-        /// <summary>Adds from several threads at once; each Add takes the map's lock.</summary>
+        /// <summary>Handed on by AsParallelWriter; nothing adds through it.</summary>
         public struct ParallelWriter
         {
-            private UnsafeMultiHashMap<TKey, TValue> map;
-
-            internal ParallelWriter(UnsafeMultiHashMap<TKey, TValue> map)
-            {
-                this.map = map;
-            }
-
-            public void Add(TKey key, TValue item)
-            {
-                lock (map.Data)
-                {
-                    map.Add(key, item);
-                }
-            }
         }
     }
 }

@@ -103,18 +103,6 @@ namespace Unity.Collections.LowLevel.Unsafe
             Length = 0;
         }
 
-        internal void SetCapacity<T>(int capacity) where T : struct
-        {
-            if (capacity < Length)
-            {
-                throw new ArgumentOutOfRangeException(nameof(capacity), capacity, $"Capacity must be at least the length {Length}.");
-            }
-            if (capacity != Capacity)
-            {
-                Reallocate(capacity, SystemUnsafe.SizeOf<T>());
-            }
-        }
-
         private int GrownCapacity(int needed)
         {
             return Math.Max(needed, Capacity * 2);

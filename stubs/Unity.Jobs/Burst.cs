@@ -29,7 +29,7 @@ namespace Unity.Burst
         /// <summary>Always false: there is no Burst compiler here, every job runs as managed code.</summary>
         public bool IsEnabled => false;
 
-        public bool EnableBurstCompileSynchronously { get; set; }
+        public bool EnableBurstCompileSynchronously { get; }
     }
 
     /// <summary>One value of T shared by every caller that names the same TContext.</summary>

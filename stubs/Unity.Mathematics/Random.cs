@@ -10,12 +10,6 @@ namespace Unity.Mathematics
     {
         public uint state;
 
-        public Random(uint seed)
-        {
-            state = 0;
-            InitState(seed);
-        }
-
         /// <summary>Seeds the generator; the seed must not be 0.</summary>
         public void InitState(uint seed = 0x6E624EB7u)
         {
@@ -28,18 +22,12 @@ namespace Unity.Mathematics
             NextState();
         }
 
-        /// <summary>Any uint except uint.MaxValue.</summary>
-        public uint NextUInt() => NextState() - 1u;
-
         /// <summary>Uniform in [0, 1).</summary>
         public float NextFloat()
         {
             // The top 23 bits become the mantissa of a float in [1, 2).
             return BitConverter.Int32BitsToSingle(0x3F800000 | (int)(NextState() >> 9)) - 1f;
         }
-
-        /// <summary>Uniform in [min, max).</summary>
-        public float NextFloat(float min, float max) => NextFloat() * (max - min) + min;
 
         /// <summary>Uniform in [min, max): max is exclusive.</summary>
         public int NextInt(int min, int max)

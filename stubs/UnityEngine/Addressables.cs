@@ -146,10 +146,7 @@ namespace UnityEngine.AddressableAssets
     {
         public AssetReference(string guid)
         {
-            AssetGUID = guid;
         }
-
-        public string AssetGUID { get; }
 
         public virtual bool ValidateAsset(Object obj)
         {

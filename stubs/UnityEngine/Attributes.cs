@@ -31,8 +31,6 @@ namespace UnityEngine
     public sealed class CreateAssetMenuAttribute : Attribute
     {
         public string menuName { get; set; }
-
-        public string fileName { get; set; }
     }
 
     /// <summary>AddComponent adds the required component first when it is missing.</summary>

@@ -147,10 +147,6 @@ namespace UnityEngine
         private readonly Transform _transform;
         private bool _activeSelf = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, true)
         {
         }

@@ -83,19 +83,11 @@ namespace PriviTia.Tests
         [Fact]
         public void CmdArgsReadsTheProcessCommandLine()
         {
-            var (answers, _) = RunChild("-Level", "3", "-Name", "Bob", "-batchmode", "-nographics", "-flag");
+            var (answers, output) = RunChild("-Level", "3", "-Name", "Bob", "-batchmode", "-nographics", "-flag", "-level", "9");
 
             Assert.Equal("3", answers["level"]);
             Assert.Equal("Bob", answers["name"]);
             Assert.Equal("True", answers["headless"]);
-        }
-
-        [Fact]
-        public void CmdArgsDefaultsFlagsAndFirstOccurrence()
-        {
-            var (answers, output) = RunChild("-Level", "3", "-Name", "Bob", "-batchmode", "-nographics", "-flag", "-level", "9");
-
-            Assert.Equal("3", answers["level"]);
             Assert.Equal("7", answers["missing"]);
             // "Bob" and a flag's null value do not convert to int: the caller's default, and the exception is logged.
             Assert.Equal("7", answers["nameAsInt"]);

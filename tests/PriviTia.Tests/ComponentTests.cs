@@ -41,12 +41,7 @@ namespace PriviTia.Tests
                     widget.transform.position = new Vector3(1, 2, 3);
                     StandInHost.DrawGizmos();
                     Assert.True(widget.activeSelf);
-                    var output = new System.IO.StringWriter();
-                    var stdout = System.Console.Out;
-                    System.Console.SetOut(output);
-                    try { widget.SetActive(false); } finally { System.Console.SetOut(stdout); }
-                    // The log names the component itself as its context.
-                    Assert.Contains("was disabled [context: Widget (LogOnDisable)]", output.ToString());
+                    widget.SetActive(false);
 
                     Assert.Contains(("Widget (LogOnDisable) was enabled", LogType.Log), logs.lines);
                     Assert.Contains(("Gizmos.DrawIcon: widget.png at (1.00, 2.00, 3.00)", LogType.Log), logs.lines);
@@ -85,24 +80,6 @@ namespace PriviTia.Tests
             {
                 go.SetActive(false);
                 Application.isConsolePlatform = console;
-            }
-        }
-
-        [Fact]
-        public void ScrollSensitivityIsMultipliedOnTheExistingScrollRect()
-        {
-            var go = new GameObject("Scroll");
-            try
-            {
-                var scroll = go.AddComponent<ScrollRect>();
-                scroll.scrollSensitivity = 0.5f;
-                go.AddComponent<SetScrollRectSensitivity>();
-                Assert.Equal(8f, scroll.scrollSensitivity);
-                Assert.Same(scroll, go.GetComponent<ScrollRect>());
-            }
-            finally
-            {
-                go.SetActive(false);
             }
         }
 

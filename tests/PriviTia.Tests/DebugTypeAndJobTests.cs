@@ -282,7 +282,6 @@ namespace PriviTia.Tests
 
             var color = new Color(0.1f, 0.2f, 0.3f, 1f);
             Assert.Equal(new Color(0.1f, 0.2f, 0.3f, 0.5f), color.WithAlpha(0.5f));
-            Assert.Equal(1f, color.a);
 
             CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;

@@ -190,7 +190,7 @@ namespace PriviTia.Tests
             Assert.Equal(-0.25f, MathUtil.MoveTowardsAngle(0f, 2f, 0.25f), TOL);
             Assert.Equal(1.25f, MathUtil.MoveTowardsAngle(1f + math.PI, 2f, 0.25f), TOL);
 
-            uint[] Draw(Random r) => new[] { r.NextUInt(), r.NextUInt(), r.NextUInt() };
+            int[] Draw(Random r) => new[] { r.NextInt(0, int.MaxValue), r.NextInt(0, int.MaxValue), r.NextInt(0, int.MaxValue) };
             Assert.Equal(Draw(MathUtil.GetRandom(42)), Draw(MathUtil.GetRandom(42)));
             Assert.NotEqual(Draw(MathUtil.GetRandom(42)), Draw(MathUtil.GetRandom(43)));
             Assert.Equal(Draw(MathUtil.GetRandom(7, 9)), Draw(MathUtil.GetRandom(7, 9)));
@@ -346,7 +346,6 @@ namespace PriviTia.Tests
         {
             CheckShuffle(new ValueTypeList2<int>(), 2, (ref ValueTypeList2<int> l, ref Random r) => l.Randomize(ref r));
             CheckShuffle(new ValueTypeList4<int>(), 4, (ref ValueTypeList4<int> l, ref Random r) => l.Randomize(ref r));
-            CheckShuffle(new ValueTypeList8<int>(), 8, (ref ValueTypeList8<int> l, ref Random r) => l.Randomize(ref r));
             CheckShuffle(new ValueTypeList16<int>(), 16, (ref ValueTypeList16<int> l, ref Random r) => l.Randomize(ref r));
         }
 

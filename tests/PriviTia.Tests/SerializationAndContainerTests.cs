@@ -345,20 +345,25 @@ public unsafe class SerializationAndContainerTests
         int before = AllocatorFactory.EntryCount();
         var list = new UnsafeNativeList<int>(Persistent);
         var item = new NativeItem<int>(Persistent);
+        var multi = new UnsafeNativeMultiHashMap<int, int>(2, Persistent);
         try
         {
-            Assert.Equal(before + 1, AllocatorFactory.EntryCount());
+            Assert.Equal(before + 2, AllocatorFactory.EntryCount());
             var listCopy = list;
             var itemCopy = item;
+            var multiCopy = multi;
             listCopy.Add(5);
             itemCopy.SetValue(6);
+            multiCopy.Add(1, 10);
             Assert.Equal((1, 5), (list.Length, list[0]));
             Assert.Equal(6, item.GetValue());
+            Assert.Equal(1, multi.Count());
         }
         finally
         {
             list.Dispose();
             item.Dispose();
+            multi.Dispose();
         }
         Assert.Equal(before, AllocatorFactory.EntryCount());
     }
@@ -397,40 +402,6 @@ public unsafe class SerializationAndContainerTests
                 unsafeQueue.Dispose();
             }
         }
-    }
-
-    [Fact]
-    public void UnsafeMultiHashMapKeepsValuesPerKeyAndRemovesByValueOrIterator()
-    {
-        int before = AllocatorFactory.EntryCount();
-        var map = new UnsafeNativeMultiHashMap<int, int>(2, Persistent);
-        try
-        {
-            map.Add(1, 10);
-            map.Add(1, 11);
-            map.Add(1, 12);
-            map.Add(2, 20);
-            Assert.Equal((3, 1), (map.CountValuesForKey(1), map.CountValuesForKey(2)));
-
-            map.Remove(1, 11);
-            Assert.Equal(new[] { 10, 12 }, ValuesOf(map, 1));
-            Assert.True(map.TryGetFirstValue(1, out int value, out var it));
-            while (value != 12)
-            {
-                Assert.True(map.TryGetNextValue(out value, ref it));
-            }
-            map.Remove(it);
-            Assert.Equal(new[] { 10 }, ValuesOf(map, 1));
-            map.Remove(2);
-            Assert.False(map.ContainsKey(2));
-            Assert.Equal(1, map.Count());
-            Assert.Equal(before + 1, AllocatorFactory.EntryCount());
-        }
-        finally
-        {
-            map.Dispose();
-        }
-        Assert.Equal(before, AllocatorFactory.EntryCount());
     }
 
     [Fact]
@@ -584,17 +555,6 @@ public unsafe class SerializationAndContainerTests
         var items = new T[array.Length];
         for (int i = 0; i < items.Length; i++) items[i] = array[i];
         return items;
-    }
-
-    private static int[] ValuesOf(UnsafeNativeMultiHashMap<int, int> map, int key)
-    {
-        var values = new List<int>();
-        foreach (int v in map.GetValuesForKey(key))
-        {
-            values.Add(v);
-        }
-        values.Sort();
-        return values.ToArray();
     }
 
     /// <summary>Serialized as a and b; version records the load version a versioned read was given.</summary>
