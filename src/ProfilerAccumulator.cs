@@ -19,12 +19,11 @@ public static class ProfilerAccumulator
 
     public static void Record(string label)
     {
-        // Recorders are only made in debug builds, so GetResult throws for any label in a release
-        // build.
-        if (Debug.isDebugBuild && !_recorders.ContainsKey(label))
+        // Recorders only record in debug builds; in a release build GetResult reports no samples.
+        if (!_recorders.ContainsKey(label))
         {
             var recorder = Recorder.Get(label);
-            recorder.enabled = true;
+            recorder.enabled = Debug.isDebugBuild;
             _recorders[label] = recorder;
             _labels.Add(label);
         }

@@ -48,17 +48,14 @@ public abstract class StringCategoryDatabaseBase<IdType> : ScriptableObject wher
     private const string INVALID_STRING = "INVALID";
     protected abstract IdType GetNextId();
     /// <summary>
-    /// default(IdType) is the reserved invalid id, so no entry may use it or UpdateCache throws on
-    /// the duplicate key.
+    /// default(IdType) is the reserved invalid id, so no entry may use it; UpdateCache skips one
+    /// that does.
     /// </summary>
     private IdType invalidId { get { return default(IdType); } }
 
-    /// <summary>
-    /// These lookups do not call CheckCache, so they return nothing until GetAllStrings or
-    /// CheckCache has run.
-    /// </summary>
     public string GetString(IdType id)
     {
+        CheckCache();
         // On a miss, str is null, and null is what gets returned after the warning.
         if (!idToString.TryGetValue(id, out string str))
             Debug.LogWarning($"Id {id} not found in String Database");
@@ -67,6 +64,7 @@ public abstract class StringCategoryDatabaseBase<IdType> : ScriptableObject wher
     }
     public IdType GetId(string str)
     {
+        CheckCache();
         if (!stringToId.TryGetValue(str, out IdType id))
         {
             Debug.LogWarning("String " + str + " not found in String Database!");
@@ -76,6 +74,7 @@ public abstract class StringCategoryDatabaseBase<IdType> : ScriptableObject wher
     }
     public bool TryGetId(string str, out IdType id)
     {
+        CheckCache();
         return stringToId.TryGetValue(str, out id);
     }
 
@@ -107,8 +106,8 @@ public abstract class StringCategoryDatabaseBase<IdType> : ScriptableObject wher
     }
 
     /// <summary>
-    /// Duplicate ids or strings, or an entry named "INVALID", make Add throw part way through the
-    /// rebuild.
+    /// An entry whose id or string is already taken, the invalid ones included, is skipped with a
+    /// warning.
     /// </summary>
     void UpdateCache()
     {
@@ -121,6 +120,11 @@ public abstract class StringCategoryDatabaseBase<IdType> : ScriptableObject wher
         for (int i = 0; i < databaseEntries.Count; i++)
         {
             StringCategoryEntry entry = databaseEntries[i];
+            if (idToString.ContainsKey(entry.id) || stringToId.ContainsKey(entry.str))
+            {
+                Debug.LogWarning($"Duplicate Entry in {category}! Id: {entry.id} String: {entry.str}. Ignoring");
+                continue;
+            }
             idToString.Add(entry.id, entry.str);
             stringToId.Add(entry.str, entry.id);
             allStrings.Add(entry.str);

@@ -57,6 +57,12 @@ namespace PriviTia
 
         static List<AssetEntry> _assets;
 
+        /// <summary>
+        /// The load behind _assets, released by ForceUnloadAssets; not valid for component types,
+        /// which load nothing.
+        /// </summary>
+        static UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle _loadHandle;
+
         public static AssetsInitialization initialization { get; private set; }
 
         /// <summary>
@@ -194,6 +200,7 @@ namespace PriviTia
                     if (typeof(T) != typeof(GameObject))
                     {
                         var handle = Addressables.LoadAssetsAsync<IList<T>>(locations, null);
+                        _loadHandle = handle;
                         yield return handle;
 
                         if (handle.Result != null)
@@ -235,6 +242,7 @@ namespace PriviTia
                     else
                     {
                         var handle = Addressables.LoadAssetsAsync<T>(locations, null);
+                        _loadHandle = handle;
                         yield return handle;
 
                         if (handle.Result != null)
@@ -647,6 +655,11 @@ namespace PriviTia
                 // Dropped entirely so the loaded assets are no longer referenced from here; a
                 // later InitializeAsync reloads from scratch.
                 _assets = null;
+                if (_loadHandle.IsValid())
+                {
+                    Addressables.Release(_loadHandle);
+                }
+                _loadHandle = default;
                 AssetsManager.assetsFinishers.Remove(FinishInitializationAsync);
                 AssetsManager.assetsCleanups.Remove(CleanupGameState);
                 AssetsManager.assetsUnloads.Remove(ForceUnloadAssets);

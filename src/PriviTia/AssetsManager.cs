@@ -53,6 +53,7 @@ namespace PriviTia
 
 			// The Completed callback fills resourceLocationsByType before the coroutine resumes,
 			// so the locations are ready once Initialized is set.
+			initialization = AssetsInitialization.Initializing;
 			var op = Addressables.InitializeAsync();
 			op.Completed += OnInitializationCompleted;
 			yield return op;
@@ -64,7 +65,8 @@ namespace PriviTia
 			// Only locations carrying the assetDB label are grouped by resource type for loading.
 			op.Result.Locate(ADDRESSABLE_LABEL, null, out var resourceLocations);
 			resourceLocationsByType = new Dictionary<Type, List<IResourceLocation>>();
-			for (int i = 0; i < resourceLocations.Count; i++)
+			// Locate gives no list when no location carries the label.
+			for (int i = 0; resourceLocations != null && i < resourceLocations.Count; i++)
 			{
 				IResourceLocation locator = resourceLocations[i];
 				Type resourceType = locator.ResourceType;

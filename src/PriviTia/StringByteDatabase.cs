@@ -19,11 +19,12 @@ namespace PriviTia
         
         
         /// <summary>
-        /// A byte wraps from 255 to 0, which is the invalid id.
+        /// A byte wraps from 255 to 0, which is the invalid id, and stays there: a full database
+        /// hands out only the invalid id.
         /// </summary>
         protected override void IncrementId()
         {
-            _nextId++;
+            if (_nextId != 0) _nextId++;
         }
     }
 }

@@ -380,7 +380,7 @@ namespace PriviTia
                 
                 if(!string.IsNullOrEmpty(entry.str))
                 {
-                    // The first entry with a given string wins; later ones are skipped. Repeated
+                    // The first entry with a given string or id wins; later ones are skipped. Repeated
                     // "-removed-" placeholders are skipped without a warning.
                     if(_stringToId.TryGetValue(entry.str, out T prevId))
                     {
@@ -388,6 +388,10 @@ namespace PriviTia
                         {
                             Debug.LogWarning(string.Format("Duplicate String Entry! String: {0} Ids: {1}, {2}. Ignoring", entry.str, entry.id, prevId), database);
                         }
+                    }
+                    else if(_idToString.TryGetValue(entry.id, out string prevStr))
+                    {
+                        Debug.LogWarning(string.Format("Duplicate Id Entry! Id: {0} Strings: {1}, {2}. Ignoring", entry.id, entry.str, prevStr), database);
                     }
                     else
                     {
@@ -399,8 +403,6 @@ namespace PriviTia
                                 "Data likely needs to be migrated. String: " + entry.str + " Id: " + entry.id, database);
                         }
                         
-                        // Two different strings sharing an id make this Add throw and stop the
-                        // rebuild.
                         _idToString.Add(entry.id, entry.str);
                         _stringToId.Add(entry.str, entry.id);
                         _allStrings.Add(entry.str);

@@ -82,6 +82,27 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         void IEnumerator.Reset()
         {
         }
+
+        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle)
+        {
+            return new AsyncOperationHandle(handle._done);
+        }
+    }
+
+    /// <summary>An operation of any result type; a default handle is not valid.</summary>
+    public struct AsyncOperationHandle
+    {
+        private readonly bool _valid;
+
+        internal AsyncOperationHandle(bool valid)
+        {
+            _valid = valid;
+        }
+
+        public bool IsValid()
+        {
+            return _valid;
+        }
     }
 }
 
@@ -139,6 +160,15 @@ namespace UnityEngine.AddressableAssets
                 results.Add(result);
             }
             return new AsyncOperationHandle<IList<TObject>>(results);
+        }
+
+        /// <summary>The host's assets stay in memory, so there is nothing to unload.</summary>
+        public static void Release(AsyncOperationHandle handle)
+        {
+            if (!handle.IsValid())
+            {
+                throw new InvalidOperationException("Attempting to release an invalid operation handle.");
+            }
         }
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's Debug, Application, Resources and Gizmos (Unity engine, not rebuilt):
 // logs go to Console.Out as one "[Level] message" line (with its context object, if any) and to
 // Application.logMessageReceived; the application is a playing development player whose data
-// folders and console flag the host sets;
+// folders, console flag and debug-build flag the host sets;
 // Resources answers from the assets the host registered (StandInHost.RegisterResource); Gizmos,
 // standing in for the renderer, logs what it would draw.
 using System;
@@ -21,8 +21,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        /// <summary>A development build: the project's debug-only paths run.</summary>
-        public static bool isDebugBuild => true;
+        /// <summary>A development build unless the host says otherwise: the project's debug-only paths run.</summary>
+        public static bool isDebugBuild { get; set; } = true;
 
         public static void Log(object message)
         {

@@ -313,6 +313,17 @@ namespace PriviTia.Tests
             var mine = results.Where(r => r.label.StartsWith("cftp.S") || r.label.StartsWith("cftp.L")).Select(r => r.label);
             Assert.Equal(new[] { "cftp.Long", "cftp.Short" }, mine);
             Assert.Throws<KeyNotFoundException>(() => ProfilerAccumulator.GetResult("cftp.Unknown"));
+
+            // A release build records nothing, and says so.
+            UnityEngine.Debug.isDebugBuild = false;
+            try
+            {
+                Assert.Equal(0, ProfilerAccumulator.GetResult(ProfilerAccumulator.GetSamplerAndRecord("cftp.Release")).count);
+            }
+            finally
+            {
+                UnityEngine.Debug.isDebugBuild = true;
+            }
         }
     }
 }

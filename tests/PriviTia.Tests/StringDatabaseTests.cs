@@ -146,9 +146,18 @@ namespace PriviTia.Tests
                 Assert.Equal(sword, StringByteDatabase.GetId("Sword", "Items"));
                 Assert.Equal("INVALID", StringByteDatabase.GetString(0));
 
-                // A category file skips the ids in use, including those of entries migrated into it.
+                // Past 255 ids the counter gives the invalid id, whose entry the cache skips; lookups still answer.
+                for (int i = 3; i <= 255; i++)
+                    StringByteDatabase.AddNewEntry("Items", "s" + i);
+                Assert.Equal(0, StringByteDatabase.AddNewEntry("Items", "Spare"));
+                Assert.Equal("s255", StringByteDatabase.GetString(255));
+
+                // A category file answers before any listing, skips a repeated string, and skips the ids in use,
+                // including those of entries migrated into it.
                 var items = ScriptableObject.CreateInstance<StringIntCategoryDatabase>();
-                items.MigrateEntries(new List<StringDatabaseBase<int>.StringEntry> { new(1, "Sword", "Items"), new(3, "Bow", "Items") });
+                items.MigrateEntries(new List<StringDatabaseBase<int>.StringEntry> { new(1, "Sword", "Items"), new(3, "Bow", "Items"), new(5, "Sword", "Items") });
+                Assert.Equal("Bow", items.GetString(3));
+                Assert.True(items.TryGetId("Sword", out int sword1) && sword1 == 1 && items.GetId("Bow") == 3);
                 Assert.Equal(new[] { 2, 4 }, new[] { items.AddNewEntry("Axe"), items.AddNewEntry("Spear") });
                 Assert.Equal("Spear", items.GetString(4));
                 Assert.Equal(new[] { "Sword", "Bow", "Axe", "Spear" }, items.GetAllStrings().ToArray());
