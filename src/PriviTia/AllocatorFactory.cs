@@ -261,6 +261,12 @@ namespace PriviTia
                 }
                 foreach (var pair in _traces)
                 {
+                    // Entries made before deep tracing was turned on have no stack trace.
+                    if (pair.Value.stackTrace == null)
+                    {
+                        UnityEngine.Debug.LogError($"[ALLOCATION FACTORY] Unsafe Memory Leaked! Turn on deep tracing to find location!");
+                        continue;
+                    }
                     string message = "[ALLOCATION FACTORY] Unsafe Memory Leaked! Allocated at: " + DebugUtil.GetStackTrace(pair.Value.stackTrace);
                     string fileName = "";
                     int line = 0;
@@ -345,7 +351,7 @@ namespace PriviTia
                 // our free; the old entry is reported, then overwritten.
                 if (_traces.TryGetValue(key, out AllocationEntry alloc))
                 {
-                    if (NativeLeakDetection.Mode != NativeLeakDetectionMode.EnabledWithStackTrace)
+                    if (NativeLeakDetection.Mode != NativeLeakDetectionMode.EnabledWithStackTrace || alloc.stackTrace == null)
                     {
                         UnityEngine.Debug.LogError($"[ALLOCATION FACTORY] Pointer already allocated for memory! Turn on deep tracing to find location!");
                     }

@@ -52,10 +52,10 @@ namespace PriviTia {
 			// A fixed buffer is taken whole, because its single visible field covers only the
 			// first element.
 			if (type.IsPrimitive || type.IsValueType && type.Name.Contains("e__FixedBuffer")) return UnsafeUtility.SizeOf(type);
-			if (type.IsPointer) return IntPtr.Size;
+			if (type.IsPointer || !type.IsValueType) return IntPtr.Size;
 
-			// Reference-type fields are recursed into by their own fields and not counted at
-			// pointer size, so results are meaningful only for unmanaged structs.
+			// A reference-type field counts at pointer size and is not recursed into, so a class
+			// that refers back to itself ends the walk.
 			var fields = type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
 			int byteTotal = 0;
 			for (int i = 0; i < fields.Length; i++) {
@@ -99,6 +99,8 @@ namespace PriviTia {
 			}
 			
 			if (!sub.TryGetValue(checkingFor, out bool result)) {
+				// Entered as false first, so a class field that leads back here ends the walk.
+				sub[checkingFor] = false;
 				result = CheckContainsType(typeToCheck, checkingFor);
 				sub[checkingFor] = result;
 			}
@@ -119,9 +121,10 @@ namespace PriviTia {
 		/// </summary>
 		[Pure]
 		public static bool ContainsPointer(Type type) {
-			// A recursive struct layout is impossible, so the recursion ends; the result stays
-			// false when no field leads to a pointer.
+			// The type is entered as false before its fields are walked, so a class field that leads
+			// back to it ends the recursion; the result stays false when no field leads to a pointer.
 			if (!_hasPointerTypes.TryGetValue(type, out bool result)) {
+				_hasPointerTypes[type] = false;
 				if (IsPointer(type)) {
 					result = true;
 				}
@@ -156,7 +159,7 @@ namespace PriviTia {
 			
 			var fields = typeToCheck.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
 			for (int i = 0; i < fields.Length; i++) {
-				if (!fields[i].FieldType.IsPrimitive && !fields[i].FieldType.IsEnum && CheckContainsType(fields[i].FieldType, checkingFor)) {
+				if (!fields[i].FieldType.IsPrimitive && !fields[i].FieldType.IsEnum && ContainsType(fields[i].FieldType, checkingFor)) {
 					return true;
 				}
 			}

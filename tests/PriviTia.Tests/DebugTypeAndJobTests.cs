@@ -26,6 +26,8 @@ namespace PriviTia.Tests
         private struct HoldsEmpty { public Empty e; }
         private unsafe struct HoldsPointer { public int* p; }
         private struct NestsPointer { public int x; public HoldsPointer h; }
+        private class Node { public Node next; public int v; }
+        private struct HoldsNode { public Node n; }
 
         private class Base<T> { }
         private class Derived : Base<int> { }
@@ -189,6 +191,9 @@ namespace PriviTia.Tests
             Assert.True(TypeVerifyUtil.ContainsType<NestsPointer, HoldsPointer>());
             Assert.True(TypeVerifyUtil.ContainsType<TwoInts, TwoInts>());
             Assert.False(TypeVerifyUtil.ContainsType<TwoInts, HoldsPointer>());
+            // A class field whose fields lead back to it: the walks end, and it counts at pointer size.
+            Assert.False(TypeVerifyUtil.ContainsPointer<HoldsNode>() || TypeVerifyUtil.ContainsType<HoldsNode, TwoInts>());
+            Assert.True(TypeVerifyUtil.HasNoPadding<HoldsNode>());
             bool primitive = true;
             var errors = Logs(LogType.Error, () => primitive = TypeVerifyUtil.ContainsType<BytePlusInt, int>());
             Assert.False(primitive);

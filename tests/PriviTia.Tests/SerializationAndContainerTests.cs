@@ -135,6 +135,7 @@ public unsafe class SerializationAndContainerTests
                 reader.ReadSerializablesList<MemoryReader, Pair>(rawPairs, Persistent);
                 Got($"{UnsafeUtility.ReadArrayElement<Pair>(rawPairs->Ptr, 0)},{UnsafeUtility.ReadArrayElement<Pair>(rawPairs->Ptr, 1)}");
                 var pairMap = new NativeHashMap<int, Pair>(1, Persistent); cleanup.Add(pairMap.Dispose);
+                pairMap.Add(5, default); pairMap.Add(9, default); // a reused map: what it held is replaced
                 if (version == 0) reader.ReadSerializableHashMap(pairMap, Persistent);
                 else reader.ReadSerializableHashMapVersioned(pairMap, version, Persistent);
                 Got($"{pairMap.Count()} {pairMap[5]}");
@@ -409,13 +410,18 @@ public unsafe class SerializationAndContainerTests
     {
         int before = AllocatorFactory.EntryCount();
         var errors = new Errors();
+        var mode = NativeLeakDetection.Mode;
         var persistent = new UnsafeNativeBitArray(10, Persistent);
         var temp = new UnsafeNativeBitArray(10, Allocator.Temp);
         try
         {
             Assert.Equal(before + 1, AllocatorFactory.EntryCount());
             AllocatorFactory.LogLeaks();
-            Assert.Equal(before + 1, errors.list.Count(e => e.Contains("Unsafe Memory Leaked")));
+            // Deep tracing turned on later: what was allocated before it is still reported.
+            NativeLeakDetection.Mode = NativeLeakDetectionMode.EnabledWithStackTrace;
+            AllocatorFactory.LogLeaks();
+            NativeLeakDetection.Mode = mode;
+            Assert.Equal(2 * (before + 1), errors.list.Count(e => e.Contains("Unsafe Memory Leaked")));
             errors.list.Clear();
 
             persistent.Dispose();
@@ -427,6 +433,7 @@ public unsafe class SerializationAndContainerTests
         }
         finally
         {
+            NativeLeakDetection.Mode = mode;
             errors.Dispose();
             if (persistent.IsCreated) persistent.Dispose();
             if (temp.IsCreated) temp.Dispose();

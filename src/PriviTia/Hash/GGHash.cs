@@ -222,8 +222,9 @@ namespace PriviTia.Hash {
                 index = limit;
             }
             else {
-                // Under 16 bytes no lane jobs run; the seed value is written now and FinishHashJob
-                // starts from it.
+                // Under 16 bytes no lane jobs run; once the jobs before it are done with result, the
+                // seed value is written now and FinishHashJob starts from it.
+                handle.Complete();
                 result.SetValue(seed + PRIME32_5);
             }
 

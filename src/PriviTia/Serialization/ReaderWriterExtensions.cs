@@ -993,6 +993,7 @@ namespace PriviTia.Serialization
                 {
                     map.Capacity = size;
                 }
+                map.Clear();
 
                 NativeArray<T1> keys = new NativeArray<T1>(size, Allocator.Temp, NativeArrayOptions.UninitializedMemory);
                 NativeArray<T2> values = new NativeArray<T2>(size, Allocator.Temp, NativeArrayOptions.ClearMemory);
@@ -1007,6 +1008,10 @@ namespace PriviTia.Serialization
                 
                 keys.Dispose();
                 values.Dispose();
+            }
+            else
+            {
+                map.Clear();
             }
         }
         
@@ -1028,6 +1033,7 @@ namespace PriviTia.Serialization
                 {
                     map.Capacity = size;
                 }
+                map.Clear();
 
                 NativeArray<T1> keys = new NativeArray<T1>(size, Allocator.Temp, NativeArrayOptions.UninitializedMemory);
                 NativeArray<T2> values = new NativeArray<T2>(size, Allocator.Temp, NativeArrayOptions.ClearMemory);
@@ -1042,6 +1048,10 @@ namespace PriviTia.Serialization
                 
                 keys.Dispose();
                 values.Dispose();
+            }
+            else
+            {
+                map.Clear();
             }
         }
 
