@@ -33,6 +33,8 @@ namespace Unity.Mathematics
 
         public static int max(int x, int y) => x > y ? x : y;
 
+        public static float clamp(float x, float a, float b) => max(a, min(b, x));
+
         public static float floor(float x) => MathF.Floor(x);
 
         public static float ceil(float x) => MathF.Ceiling(x);

@@ -298,6 +298,10 @@ namespace PriviTia.Tests
             for (int i = 0; i < max; i++)
                 a.Add(10 + i);
             Assert.Equal(max, a.Count);
+            // A full list refuses another item and keeps what it holds.
+            Assert.Throws<ValueTypeListFull>(() => a.Add(99));
+            Assert.Throws<ValueTypeListFull>(() => a.Insert(0, 99));
+            Assert.Equal(Enumerable.Range(10, max), a);
             Assert.Equal(10 + max - 1, a[max - 1]);
             Assert.Equal(max - 1, a.IndexOf(10 + max - 1));
             Assert.False(a.Contains(9));
@@ -417,6 +421,8 @@ namespace PriviTia.Tests
             }
             Assert.Equal(0.75f, (new Small01Range(0.25f) + new Small01Range(0.5f)).GetValue(), 5);
             Assert.Equal(0.5f, (new Small01Range(0.75f) - new Small01Range(0.25f)).GetValue(), 5);
+            // Results past either end of a range are clamped to it.
+            Assert.Equal((0f, 1f), ((new Small01Range(0.25f) - new Small01Range(0.5f)).GetValue(), (new Small01Range(0.9f) + new Small01Range(0.9f)).GetValue()));
 
             Assert.Equal(-0.5f, new SmallNeg1Range(-0.5f).GetValue(), 5);
             var rn = SmallNeg1Range.Zero;
@@ -427,6 +433,7 @@ namespace PriviTia.Tests
             }
             Assert.Equal(0.25f, (new SmallNeg1Range(0.5f) + new SmallNeg1Range(-0.25f)).GetValue(), 5);
             Assert.Equal(-0.75f, (new SmallNeg1Range(-0.5f) - new SmallNeg1Range(0.25f)).GetValue(), 5);
+            Assert.Equal((-1f, 1f), ((new SmallNeg1Range(-0.5f) - new SmallNeg1Range(0.75f)).GetValue(), (new SmallNeg1Range(0.8f) + new SmallNeg1Range(0.8f)).GetValue()));
 
             // Range 3 uses 250 steps, range 5 uses 200; a nonzero minimum shifts the range.
             Assert.Equal(1.5f, new SmallRange<LiteralInt0, LiteralInt3>(1.5f).GetValue(), 5);
@@ -442,6 +449,7 @@ namespace PriviTia.Tests
             }
             Assert.Equal(4f, (new SmallRange<LiteralInt0, LiteralInt5>(1.5f) + new SmallRange<LiteralInt0, LiteralInt5>(2.5f)).GetValue(), 5);
             Assert.Equal(4.5f, (new SmallRange<LiteralInt2, LiteralInt8>(7.5f) - new SmallRange<LiteralInt2, LiteralInt8>(3f)).GetValue(), 6f / 250);
+            Assert.Equal((2f, 8f), ((new SmallRange<LiteralInt2, LiteralInt8>(3f) - new SmallRange<LiteralInt2, LiteralInt8>(7f)).GetValue(), (new SmallRange<LiteralInt2, LiteralInt8>(6f) + new SmallRange<LiteralInt2, LiteralInt8>(7f)).GetValue()));
         }
     }
 }

@@ -33,14 +33,13 @@ namespace PriviTia.Misc {
 		
 		[Pure]
 		public static Small01Range operator +(Small01Range obj1, Small01Range obj2) {
-			// The sum is requantized, so a result above 1 holds only while it stays at or under
-			// 1.275.
-			return new Small01Range(obj1.GetValue() + obj2.GetValue());
+			// The sum is clamped to 0 to 1 before it is requantized.
+			return new Small01Range(math.clamp(obj1.GetValue() + obj2.GetValue(), 0f, 1f));
 		}
 
 		[Pure]
 		public static Small01Range operator -(Small01Range obj1, Small01Range obj2) {
-			return new Small01Range(obj1.GetValue() - obj2.GetValue());
+			return new Small01Range(math.clamp(obj1.GetValue() - obj2.GetValue(), 0f, 1f));
 		}
 	}
 }

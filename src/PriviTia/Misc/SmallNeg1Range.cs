@@ -34,13 +34,13 @@ namespace PriviTia.Misc {
 		
 		[Pure]
 		public static SmallNeg1Range operator +(SmallNeg1Range obj1, SmallNeg1Range obj2) {
-			// Results outside -1 to 1 are not clamped before they are requantized.
-			return new SmallNeg1Range(obj1.GetValue() + obj2.GetValue());
+			// Results are clamped to -1 to 1 before they are requantized.
+			return new SmallNeg1Range(math.clamp(obj1.GetValue() + obj2.GetValue(), -1f, 1f));
 		}
 
 		[Pure]
 		public static SmallNeg1Range operator -(SmallNeg1Range obj1, SmallNeg1Range obj2) {
-			return new SmallNeg1Range(obj1.GetValue() - obj2.GetValue());
+			return new SmallNeg1Range(math.clamp(obj1.GetValue() - obj2.GetValue(), -1f, 1f));
 		}
 	}
 }

@@ -36,12 +36,12 @@ namespace PriviTia.Misc {
 
 		[Pure]
 		public static SmallRange<MinType, MaxType> operator +(SmallRange<MinType, MaxType> obj1, SmallRange<MinType, MaxType> obj2) {
-			return new SmallRange<MinType, MaxType>(obj1.GetValue() + obj2.GetValue());
+			return new SmallRange<MinType, MaxType>(math.clamp(obj1.GetValue() + obj2.GetValue(), _minValue, _maxValue));
 		}
 
 		[Pure]
 		public static SmallRange<MinType, MaxType> operator -(SmallRange<MinType, MaxType> obj1, SmallRange<MinType, MaxType> obj2) {
-			return new SmallRange<MinType, MaxType>(obj1.GetValue() - obj2.GetValue());
+			return new SmallRange<MinType, MaxType>(math.clamp(obj1.GetValue() - obj2.GetValue(), _minValue, _maxValue));
 		}
 
 		#pragma warning disable CS0675

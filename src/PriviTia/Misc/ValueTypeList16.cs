@@ -104,7 +104,7 @@ namespace PriviTia.Misc
 
 		public void Add(T item)
 		{
-			// Writes into slot Count, so the list must not be full (see IsFull) before calling.
+			if(IsFull) { throw new ValueTypeListFull(); }
 			UnsafeUtility.WriteArrayElement(UnsafeUtility.AddressOf(ref _value0), _count, item);
 			_count++;
 		}
@@ -179,10 +179,11 @@ namespace PriviTia.Misc
 
 		public void Insert(int index, T item)
 		{
+			if(IsFull) { throw new ValueTypeListFull(); }
 			int byteSize = UnsafeUtility.SizeOf<T>();
 			byte* basePointer = (byte*)UnsafeUtility.AddressOf(ref _value0) + index * byteSize;
 			// Shifts items index to Count-1 up one slot before writing. For example, with Count 3,
-			// Insert(1) moves 2 items of SizeOf<T> bytes each. Count must be below 16.
+			// Insert(1) moves 2 items of SizeOf<T> bytes each.
 			UnsafeUtility.MemMove(basePointer + byteSize, basePointer, byteSize * (_count - index));
 			_count++;
 			this[index] = item;

@@ -93,8 +93,7 @@ namespace PriviTia.Misc
             // constructor must assign every field.
             this = default(ValueTypeList2<T>);
 
-            // Each item goes through Add, which does not check capacity, so the input must hold at
-            // most MAX_SIZE items.
+            // Each item goes through Add, so more than MAX_SIZE items throw ValueTypeListFull.
             AddRange(arr);
         }
 
@@ -122,8 +121,9 @@ namespace PriviTia.Misc
 
         public unsafe void Add([NotNull] T item)
         {
-            // Writes at _count with no capacity check; adding to a full list writes past the last
-            // slot.
+            if (IsFull)
+                throw new ValueTypeListFull();
+
             UnsafeUtility.WriteArrayElement(UnsafeUtility.AddressOf(ref _value0), _count, item);
 
             _count++;
@@ -204,11 +204,14 @@ namespace PriviTia.Misc
 
         public unsafe void Insert(int index, [NotNull] T item)
         {
+            if (IsFull)
+                throw new ValueTypeListFull();
+
             int sizeOfT = UnsafeUtility.SizeOf<T>();
             byte* ptr = ((byte*)UnsafeUtility.AddressOf(ref _value0)) + index * sizeOfT;
 
             // Shifts items index..Count-1 up one slot before the count grows; MemMove handles the
-            // overlap. Inserting into a full list writes past the end.
+            // overlap.
             UnsafeUtility.MemMove(ptr + sizeOfT, ptr, sizeOfT * (_count - index));
 
             _count++;

@@ -97,8 +97,7 @@ namespace PriviTia.Misc
         {
             this = default(ValueTypeList4<T>);
 
-            // Each item goes through Add, which does not check capacity, so the input must hold at
-            // most four items.
+            // Each item goes through Add, so more than four items throw ValueTypeListFull.
             AddRange(arr);
         }
 
@@ -126,8 +125,9 @@ namespace PriviTia.Misc
 
         public unsafe void Add([NotNull] T item)
         {
-            // Writes at _count with no capacity check; adding to a full list writes past the last
-            // slot.
+            if (IsFull)
+                throw new ValueTypeListFull();
+
             UnsafeUtility.WriteArrayElement(UnsafeUtility.AddressOf(ref _value0), _count, item);
 
             _count++;
@@ -206,11 +206,13 @@ namespace PriviTia.Misc
 
         public unsafe void Insert(int index, [NotNull] T item)
         {
+            if (IsFull)
+                throw new ValueTypeListFull();
+
             int sizeOfT = UnsafeUtility.SizeOf<T>();
             byte* ptr = ((byte*)UnsafeUtility.AddressOf(ref _value0)) + index * sizeOfT;
 
-            // Shifts the tail up one slot before the count grows, so index Count appends; a full
-            // list overflows its storage.
+            // Shifts the tail up one slot before the count grows, so index Count appends.
             UnsafeUtility.MemMove(ptr + sizeOfT, ptr, sizeOfT * (_count - index));
 
             _count++;

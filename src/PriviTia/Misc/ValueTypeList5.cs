@@ -81,8 +81,7 @@ namespace PriviTia.Misc
         {
             this = default(ValueTypeList5<T>);
 
-            // Each item goes through Add, which does not check capacity, so the input must hold at
-            // most five items.
+            // Each item goes through Add, so more than five items throw ValueTypeListFull.
             AddRange(arr);
         }
 
@@ -110,8 +109,9 @@ namespace PriviTia.Misc
 
         public unsafe void Add([NotNull] T item)
         {
-            // Writes at _count with no capacity check; adding to a full list writes past the last
-            // slot.
+            if (IsFull)
+                throw new ValueTypeListFull();
+
             UnsafeUtility.WriteArrayElement(UnsafeUtility.AddressOf(ref _value0), _count, item);
 
             _count++;
@@ -186,11 +186,13 @@ namespace PriviTia.Misc
 
         public unsafe void Insert(int index, [NotNull] T item)
         {
+            if (IsFull)
+                throw new ValueTypeListFull();
+
             int sizeOfT = UnsafeUtility.SizeOf<T>();
             byte* ptr = ((byte*)UnsafeUtility.AddressOf(ref _value0)) + index * sizeOfT;
 
-            // Shifts the tail up one slot before the count grows; MemMove handles the overlap, and
-            // a full list overflows its storage.
+            // Shifts the tail up one slot before the count grows; MemMove handles the overlap.
             UnsafeUtility.MemMove(ptr + sizeOfT, ptr, sizeOfT * (_count - index));
 
             _count++;
