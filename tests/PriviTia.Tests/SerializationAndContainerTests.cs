@@ -595,7 +595,11 @@ public unsafe class SerializationAndContainerTests
             b = reader.ReadValue<int>();
         }
 
-        public void Advance<T>(T reader) where T : IBinaryReader => reader.AdvancePosition(8);
+        public void Advance<T>(T reader) where T : IBinaryReader
+        {
+            reader.AdvanceValue<int>();
+            reader.AdvanceValue<int>();
+        }
 
         public void DeserializeVersioned<T>(T reader, uint loadVersion, Allocator allocator) where T : IBinaryReader
         {
