@@ -29,7 +29,7 @@ namespace PriviTia.Tests
     {
     }
 
-    /// <summary>Jobs 1 and 2: the asset database and its stable ids, run as coroutines on a host catalog.</summary>
+    /// <summary>The asset database and its stable ids, run as coroutines on a host catalog.</summary>
     public class AssetsTests
     {
         static readonly string[] Labels = { "assetDB" };

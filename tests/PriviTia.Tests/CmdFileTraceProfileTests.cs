@@ -79,7 +79,7 @@ namespace PriviTia.Tests
             return dir;
         }
 
-        // Job 11: a game reads its launch options.
+        // A game reads its launch options.
         [Fact]
         public void CmdArgsReadsTheProcessCommandLine()
         {
@@ -100,7 +100,7 @@ namespace PriviTia.Tests
             Assert.Equal("False", answers["headless"]);
         }
 
-        // Job 12: game data and the player's saves through the default IO.
+        // Game data and the player's saves through the default IO.
         [Fact]
         public void DefaultFileIOWritesGameDataAndSteamUserData()
         {
@@ -194,7 +194,7 @@ namespace PriviTia.Tests
             }
         }
 
-        // Job 13: a trace without a set stream goes to a new file under Logs~/Traces in game data.
+        // A trace without a set stream goes to a new file under Logs~/Traces in game data.
         [Fact]
         public void TracerWritesATraceFileInGameData()
         {
@@ -274,7 +274,7 @@ namespace PriviTia.Tests
             }
         }
 
-        // Job 16: a game times a section with a sampler and reads the total.
+        // A game times a section with a sampler and reads the total.
         [Fact]
         public void ProfilerAccumulatorCountsSamplerBlocks()
         {

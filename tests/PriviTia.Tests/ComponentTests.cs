@@ -5,7 +5,7 @@ using Xunit;
 
 namespace PriviTia.Tests
 {
-    // Job 17: the MonoBehaviours and the scene reference on the stand-in host's GameObjects.
+    // The MonoBehaviours and the scene reference on the stand-in host's GameObjects.
     public class ComponentTests
     {
         private sealed class Logs : System.IDisposable

@@ -16,7 +16,7 @@ using Debug = UnityEngine.Debug;
 
 namespace PriviTia.Tests
 {
-    /// <summary>Jobs 14 (debug and type helpers) and 15 (job helpers and checks).</summary>
+    /// <summary>Debug and type helpers, job helpers and checks.</summary>
     public class DebugTypeAndJobTests
     {
         private struct BytePlusInt { public byte b; public int i; }
@@ -77,7 +77,7 @@ namespace PriviTia.Tests
             return logs;
         }
 
-        // ---- Job 14: debug and type helpers ----
+        // ---- Debug and type helpers ----
 
         [Fact]
         public void DebugUtilNamesAnObjectsPathAndDumpsItsData()
@@ -306,7 +306,7 @@ namespace PriviTia.Tests
             }
         }
 
-        // ---- Job 15: job helpers and checks ----
+        // ---- Job helpers and checks ----
 
         [Fact]
         public void CoroutineWaitsForAScheduledJobWhoseHandleIsValid()

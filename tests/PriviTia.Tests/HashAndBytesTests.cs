@@ -7,7 +7,7 @@ using Xunit;
 
 namespace PriviTia.Tests
 {
-    // Jobs 4 (checksums and hashes) and 9 (byte blocks and bit masks).
+    // Checksums and hashes, byte blocks and bit masks.
     public unsafe class HashAndBytesTests
     {
         // xxHash32 vectors: 39 bytes, published for seed 0 as 0xE2293B2F.

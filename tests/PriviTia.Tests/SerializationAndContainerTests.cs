@@ -16,7 +16,7 @@ public unsafe class SerializationAndContainerTests
 {
     private const Allocator Persistent = Allocator.Persistent;
 
-    // Job 3: binary serialization.
+    // Binary serialization.
 
     [Fact]
     public void WriterFilledWithSeveralKindsReadsBackEqual()
@@ -338,7 +338,7 @@ public unsafe class SerializationAndContainerTests
         }
     }
 
-    // Job 5: native containers and leak tracking.
+    // Native containers and leak tracking.
 
     [Fact]
     public void CopiesShareContentsAndAllocationsAreCounted()
