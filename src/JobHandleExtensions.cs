@@ -59,9 +59,9 @@ public static class JobHandleExtensions
     /// </summary>
     public unsafe static JobHandleData GetInternalData(this JobHandle handle)
     {
-        JobHandleData ptr;
-        UnsafeUtility.CopyPtrToStructure(UnsafeUtility.AddressOf(ref handle), out ptr);
-        return ptr;
+        JobHandleData data;
+        UnsafeUtility.CopyPtrToStructure(UnsafeUtility.AddressOf(ref handle), out data);
+        return data;
     }
 
     public static bool IsValid(this JobHandle handle)

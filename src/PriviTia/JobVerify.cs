@@ -43,11 +43,11 @@ namespace PriviTia
         /// </summary>
         public static bool IsTypeBurstable(Type type)
         {
-            foreach(Type bij in BUILT_IN_JOB_INTERFACES)
+            foreach(Type jobInterface in BUILT_IN_JOB_INTERFACES)
             {
                 // Implements is an extension method; its matching rules for generic interfaces are
                 // not visible here.
-                if(type.Implements(bij))
+                if(type.Implements(jobInterface))
                 {
                     return true;
                 }

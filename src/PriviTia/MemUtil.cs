@@ -156,19 +156,19 @@ namespace PriviTia
                                         int length)
         where T : struct
         {
-            ulong gcDestPtr, gcSrcPtr;
+            ulong gcDestHandle, gcSrcHandle;
 
             // Each array is pinned so the collector cannot move it mid-copy; every pin must be
             // released below or the array stays pinned.
-            void* pDestBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out gcDestPtr);
-            void* pSrcBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(source, out gcSrcPtr);
+            void* pDestBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out gcDestHandle);
+            void* pSrcBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(source, out gcSrcHandle);
             
             UnsafeUtility.MemCpy( pDestBytes,   // destination
                                   pSrcBytes,    // source
                                   length * UnsafeUtility.SizeOf<T>() );
 
-            UnsafeUtility.ReleaseGCObject(gcDestPtr);
-            UnsafeUtility.ReleaseGCObject(gcSrcPtr);
+            UnsafeUtility.ReleaseGCObject(gcDestHandle);
+            UnsafeUtility.ReleaseGCObject(gcSrcHandle);
         }
         
         public static unsafe void MemCpyStruct<T>(T[] destination,
@@ -177,10 +177,10 @@ namespace PriviTia
                                         int length)
         where T : struct
         {
-            ulong gcDestPtr, gcSrcPtr;
+            ulong gcDestHandle, gcSrcHandle;
 
-            void* pDestBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out gcDestPtr);
-            void* pSrcBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(source, out gcSrcPtr);
+            void* pDestBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out gcDestHandle);
+            void* pSrcBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(source, out gcSrcHandle);
 
             int sizeOf = UnsafeUtility.SizeOf<T>();
 
@@ -189,8 +189,8 @@ namespace PriviTia
                                   pSrcBytes,    // source
                                   length * sizeOf );
 
-            UnsafeUtility.ReleaseGCObject(gcDestPtr);
-            UnsafeUtility.ReleaseGCObject(gcSrcPtr);
+            UnsafeUtility.ReleaseGCObject(gcDestHandle);
+            UnsafeUtility.ReleaseGCObject(gcSrcHandle);
         }
         
         public static unsafe void MemCpyStruct<T>(T[] destination,
@@ -200,10 +200,10 @@ namespace PriviTia
                                         int length)
         where T : struct
         {
-            ulong gcDestPtr, gcSrcPtr;
+            ulong gcDestHandle, gcSrcHandle;
 
-            void* pDestBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out gcDestPtr);
-            void* pSrcBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(source, out gcSrcPtr);
+            void* pDestBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out gcDestHandle);
+            void* pSrcBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(source, out gcSrcHandle);
             
             int sizeOf = UnsafeUtility.SizeOf<T>();
 
@@ -211,8 +211,8 @@ namespace PriviTia
                                   (void*)((byte*)pSrcBytes + sizeOf * sourceStartIndex),    // source
                                   length * sizeOf);
 
-            UnsafeUtility.ReleaseGCObject(gcDestPtr);
-            UnsafeUtility.ReleaseGCObject(gcSrcPtr);
+            UnsafeUtility.ReleaseGCObject(gcDestHandle);
+            UnsafeUtility.ReleaseGCObject(gcSrcHandle);
         }
 
         public static unsafe void MemCpyStruct<T>(T[] destination,
@@ -222,11 +222,11 @@ namespace PriviTia
         {
             // Pinning happens inside the argument list; the handle set by out is released right
             // after the copy.
-            UnsafeUtility.MemCpy( UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out ulong gcDestPtr),       // destination
+            UnsafeUtility.MemCpy( UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out ulong gcDestHandle),       // destination
                                   source.GetUnsafeReadOnlyPtr(),             // source
                                   length * UnsafeUtility.SizeOf<T>() );
 
-            UnsafeUtility.ReleaseGCObject(gcDestPtr);
+            UnsafeUtility.ReleaseGCObject(gcDestHandle);
         }   
         
         public static unsafe void MemCpyStruct<T>(T[] destination,
@@ -235,14 +235,14 @@ namespace PriviTia
                                         int length)
         where T : struct
         {
-            void* pDestBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out ulong gcDestPtr);
+            void* pDestBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out ulong gcDestHandle);
             int sizeOf = UnsafeUtility.SizeOf<T>();
 
             UnsafeUtility.MemCpy( (void*)((byte*)pDestBytes + sizeOf * destStartIndex),   // destination
                                   source.GetUnsafeReadOnlyPtr(),             // source
                                   length * sizeOf);
 
-            UnsafeUtility.ReleaseGCObject(gcDestPtr);
+            UnsafeUtility.ReleaseGCObject(gcDestHandle);
         }  
         
         public static unsafe void MemCpyStruct<T>(T[] destination,
@@ -252,14 +252,14 @@ namespace PriviTia
                                         int length)
         where T : struct
         {
-            void* pDestBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out ulong gcDestPtr);
+            void* pDestBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(destination, out ulong gcDestHandle);
             int sizeOf = UnsafeUtility.SizeOf<T>();
 
             UnsafeUtility.MemCpy( (void*)((byte*)pDestBytes + sizeOf * destStartIndex),   // destination
                                   (void*)((byte*)source.GetUnsafeReadOnlyPtr() + sizeOf * sourceStartIndex), // source
                                   length * sizeOf);
 
-            UnsafeUtility.ReleaseGCObject(gcDestPtr);
+            UnsafeUtility.ReleaseGCObject(gcDestHandle);
         }
 
         public static unsafe void MemCpyStruct<T>(Unity.Collections.NativeArray<T> destination, 
@@ -270,10 +270,10 @@ namespace PriviTia
             // Writes through the read-only pointer of the native destination, skipping the write
             // safety check.
             UnsafeUtility.MemCpy( destination.GetUnsafeReadOnlyPtr(), // destination
-                                  UnsafeUtility.PinGCArrayAndGetDataAddress(source, out ulong gcSrcPtr),    // source
+                                  UnsafeUtility.PinGCArrayAndGetDataAddress(source, out ulong gcSrcHandle),    // source
                                   length * UnsafeUtility.SizeOf<T>() );
 
-            UnsafeUtility.ReleaseGCObject(gcSrcPtr);
+            UnsafeUtility.ReleaseGCObject(gcSrcHandle);
         }   
         
         public static unsafe void MemCpyStruct<T>(Unity.Collections.NativeArray<T> destination, 
@@ -282,14 +282,14 @@ namespace PriviTia
                                         int length)
         where T : struct
         {
-            void* pSrcBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(source, out ulong gcSrcPtr);
+            void* pSrcBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(source, out ulong gcSrcHandle);
             int sizeOf = UnsafeUtility.SizeOf<T>();
 
             UnsafeUtility.MemCpy( (void*)((byte*)destination.GetUnsafeReadOnlyPtr() + sizeOf * destStartIndex), // destination
                                   pSrcBytes,    // source
                                   length * sizeOf);
 
-            UnsafeUtility.ReleaseGCObject(gcSrcPtr);
+            UnsafeUtility.ReleaseGCObject(gcSrcHandle);
         }    
         
         public static unsafe void MemCpyStruct<T>(Unity.Collections.NativeArray<T> destination, 
@@ -299,14 +299,14 @@ namespace PriviTia
                                         int length)
         where T : struct
         {
-            void* pSrcBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(source, out ulong gcSrcPtr);
+            void* pSrcBytes = UnsafeUtility.PinGCArrayAndGetDataAddress(source, out ulong gcSrcHandle);
             int sizeOf = UnsafeUtility.SizeOf<T>();
 
             UnsafeUtility.MemCpy( (void*)((byte*)destination.GetUnsafeReadOnlyPtr() + sizeOf * destStartIndex), // destination
                                   (void*)((byte*)pSrcBytes + sizeOf * sourceStartIndex),    // source
                                   length * sizeOf);
 
-            UnsafeUtility.ReleaseGCObject(gcSrcPtr);
+            UnsafeUtility.ReleaseGCObject(gcSrcHandle);
         }
         #endregion BLITTABLE_STRUCTS
         #region BIT_CONVERSION

@@ -321,7 +321,7 @@ namespace PriviTia.Hash {
         /// result = Combine(hash1, hash2); the argument order matters.
         /// </summary>
         public static JobHandle ScheduleCombineHashes(NativeItem<uint> hash1, NativeItem<uint> hash2, NativeItem<uint> result, JobHandle handle) {
-            return new CombineUpdateHashWithNItemJob() {
+            return new CombineHashWithNItemJob() {
                 hash1  = hash1,
                 hash2  = hash2,
                 result = result
@@ -365,11 +365,11 @@ namespace PriviTia.Hash {
         public static uint Combine(uint value1, uint value2) {
             // FNV-1 over the eight bytes, low byte first, value1 before value2. Combine(a, b)
             // generally differs from Combine(b, a).
-            const uint fnvOffsetBias = 2166136261;
+            const uint fnvOffsetBasis = 2166136261;
             const uint fnvPrime = 16777619;
 
             return unchecked((((((((
-                fnvOffsetBias * fnvPrime
+                fnvOffsetBasis * fnvPrime
                 ^ (value1 & 0x000000FF)) * fnvPrime
                 ^ ((value1 & 0x0000FF00) >> 8)) * fnvPrime
                 ^ ((value1 & 0x00FF0000) >> 16)) * fnvPrime
@@ -662,7 +662,7 @@ namespace PriviTia.Hash {
         }
 
         [BurstCompile]
-        private struct CombineUpdateHashWithNItemJob : IJob {
+        private struct CombineHashWithNItemJob : IJob {
             public NativeItem<uint> hash1;
             public NativeItem<uint> hash2;
 

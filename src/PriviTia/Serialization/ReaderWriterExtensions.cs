@@ -258,8 +258,8 @@ namespace PriviTia.Serialization
         }
         
         //assumes you're reading into a preallocated native bit array of the same length you serialized
-        public static unsafe void ReadBitArray<TW>(this TW reader, UnsafeNativeBitArray array) 
-            where TW : IBinaryReader
+        public static unsafe void ReadBitArray<TR>(this TR reader, UnsafeNativeBitArray array) 
+            where TR : IBinaryReader
         {
             reader.ReadBytes(array.GetUnsafePtr(), (array.Length + 7)/8);
         }
