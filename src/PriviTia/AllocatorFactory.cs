@@ -34,7 +34,7 @@ namespace PriviTia
 
             public unsafe bool Equals(AllocationEntryKey other)
             {
-                return (IntPtr)ptr == (IntPtr)other.ptr;
+                return ptr == other.ptr;
             }
 
             public override bool Equals(object obj)
@@ -59,7 +59,7 @@ namespace PriviTia
         public struct AllocationEntry
         {
             // Used when "auto-tracing" is enabled to get allocation location information
-            public System.Diagnostics.StackTrace stackTrace;
+            public StackTrace stackTrace;
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace PriviTia
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [IgnoreWarning(1371)]
         public static unsafe UnsafeHashMap<TK, TV> AllocateUnsafeHashMap<TK, TV>(int capacity, Allocator allocator, int stackTraceDepth = 0)
-            where TK : struct, System.IEquatable<TK>
+            where TK : struct, IEquatable<TK>
             where TV : struct
         {
             UnsafeHashMap<TK, TV> map = new UnsafeHashMap<TK, TV>(capacity, allocator);
@@ -113,7 +113,7 @@ namespace PriviTia
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [IgnoreWarning(1371)]
         public static unsafe UnsafeMultiHashMap<TK, TV> AllocateUnsafeMultiHashMap<TK, TV>(int capacity, Allocator allocator, int stackTraceDepth = 0)
-            where TK : struct, System.IEquatable<TK>
+            where TK : struct, IEquatable<TK>
             where TV : struct
         {
             UnsafeMultiHashMap<TK, TV> map = new UnsafeMultiHashMap<TK, TV>(capacity, allocator);
@@ -160,7 +160,7 @@ namespace PriviTia
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [IgnoreWarning(1371)]
         public static unsafe void Dispose<TK, TV>(UnsafeHashMap<TK, TV> map)
-            where TK : struct, System.IEquatable<TK>
+            where TK : struct, IEquatable<TK>
             where TV : struct
         {
             // The pointer and allocator come from the raw map layout and must be read before
@@ -174,7 +174,7 @@ namespace PriviTia
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [IgnoreWarning(1371)]
         public static unsafe void Dispose<TK, TV>(UnsafeMultiHashMap<TK, TV> map)
-            where TK : struct, System.IEquatable<TK>
+            where TK : struct, IEquatable<TK>
             where TV : struct
         {
             RemovePointer((long)GetMultiMapBufferPointer(map), GetMultiMapAllocator(map));
@@ -198,7 +198,7 @@ namespace PriviTia
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [IgnoreWarning(1371)]
         public static unsafe JobHandle Dispose<TK, TV>(UnsafeHashMap<TK, TV> map, JobHandle handle)
-            where TK : struct, System.IEquatable<TK>
+            where TK : struct, IEquatable<TK>
             where TV : struct
         {
             // The entry is removed at once, although the memory is freed only after the handle's
@@ -212,7 +212,7 @@ namespace PriviTia
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         [IgnoreWarning(1371)]
         public static unsafe JobHandle Dispose<TK, TV>(UnsafeMultiHashMap<TK, TV> map, JobHandle handle)
-            where TK : struct, System.IEquatable<TK>
+            where TK : struct, IEquatable<TK>
             where TV : struct
         {
             RemovePointer((long)GetMultiMapBufferPointer(map), GetMultiMapAllocator(map));
@@ -255,7 +255,7 @@ namespace PriviTia
                 {
                     foreach (var key in _traces.Keys)
                     {
-                        UnityEngine.Debug.LogError($"[ALLOCATION FACTORY] Unsafe Memory Leaked! Turn on deep tracing to find location!");
+                        UnityEngine.Debug.LogError("[ALLOCATION FACTORY] Unsafe Memory Leaked! Turn on deep tracing to find location!");
                     }
                     return;
                 }
@@ -264,7 +264,7 @@ namespace PriviTia
                     // Entries made before deep tracing was turned on have no stack trace.
                     if (pair.Value.stackTrace == null)
                     {
-                        UnityEngine.Debug.LogError($"[ALLOCATION FACTORY] Unsafe Memory Leaked! Turn on deep tracing to find location!");
+                        UnityEngine.Debug.LogError("[ALLOCATION FACTORY] Unsafe Memory Leaked! Turn on deep tracing to find location!");
                         continue;
                     }
                     string message = "[ALLOCATION FACTORY] Unsafe Memory Leaked! Allocated at: " + DebugUtil.GetStackTrace(pair.Value.stackTrace);
@@ -279,7 +279,6 @@ namespace PriviTia
                     }
                     UnityEngine.Debug.LogError(message + $"\n{fileName}:{line}");
                 }
-                return;
             }
         }
         /// <summary>
@@ -332,7 +331,7 @@ namespace PriviTia
                 if (!_burstWarned)
                 {
                     _burstWarned = true;
-                    UnityEngine.Debug.LogWarning($"[ALLOCATION FACTORY] Burst is enabled, unsafe allocation will NOT be tracked!");
+                    UnityEngine.Debug.LogWarning("[ALLOCATION FACTORY] Burst is enabled, unsafe allocation will NOT be tracked!");
                 }
                 return;
             }
@@ -353,7 +352,7 @@ namespace PriviTia
                 {
                     if (NativeLeakDetection.Mode != NativeLeakDetectionMode.EnabledWithStackTrace || alloc.stackTrace == null)
                     {
-                        UnityEngine.Debug.LogError($"[ALLOCATION FACTORY] Pointer already allocated for memory! Turn on deep tracing to find location!");
+                        UnityEngine.Debug.LogError("[ALLOCATION FACTORY] Pointer already allocated for memory! Turn on deep tracing to find location!");
                     }
                     else
                     {
@@ -395,12 +394,12 @@ namespace PriviTia
                 }
 
                 // Also reached for memory allocated while tracking was off or after Clear.
-                UnityEngine.Debug.LogError($"[ALLOCATION FACTORY] Pointer not found in factory! Pointer was likely disposed twice!");
+                UnityEngine.Debug.LogError("[ALLOCATION FACTORY] Pointer not found in factory! Pointer was likely disposed twice!");
             }
         }
 
         unsafe static void* GetMapBufferPointer<TK, TV>(UnsafeHashMap<TK, TV> map)
-            where TK : struct, System.IEquatable<TK>
+            where TK : struct, IEquatable<TK>
             where TV : struct
         {
             // Reinterprets the map as its first fields; this depends on the Collections layout
@@ -408,7 +407,7 @@ namespace PriviTia
             return (void*)(IntPtr)(UnsafeUtility.As<UnsafeHashMap<TK, TV>, InterpretedUnsafeHashMap>(ref map)).bufferPtr;
         }
         unsafe static void* GetMultiMapBufferPointer<TK, TV>(UnsafeMultiHashMap<TK, TV> map)
-            where TK : struct, System.IEquatable<TK>
+            where TK : struct, IEquatable<TK>
             where TV : struct
         {
             return (void*)(IntPtr)(UnsafeUtility.As<UnsafeMultiHashMap<TK, TV>, InterpretedUnsafeMultiHashMap>(ref map)).bufferPtr;
@@ -421,13 +420,13 @@ namespace PriviTia
         }
 
         static Allocator GetHashMapAllocator<TK, TV>(UnsafeHashMap<TK, TV> map)
-            where TK : struct, System.IEquatable<TK>
+            where TK : struct, IEquatable<TK>
             where TV : struct
         {
             return (UnsafeUtility.As<UnsafeHashMap<TK, TV>, InterpretedUnsafeHashMap>(ref map)).allocator;
         }
         static Allocator GetMultiMapAllocator<TK, TV>(UnsafeMultiHashMap<TK, TV> map)
-            where TK : struct, System.IEquatable<TK>
+            where TK : struct, IEquatable<TK>
             where TV : struct
         {
             return (UnsafeUtility.As<UnsafeMultiHashMap<TK, TV>, InterpretedUnsafeMultiHashMap>(ref map)).allocator;

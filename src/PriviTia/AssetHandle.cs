@@ -18,12 +18,12 @@ namespace PriviTia
         /// <summary>
         /// An invalid AssetHandle that represents an asset that hasn't been loaded.
         /// </summary>
-        public static AssetHandle<T> invalid => new AssetHandle<T>(0);
+        public static AssetHandle<T> invalid => new AssetHandle<T>(AssetsUtil.INVALID_ID);
         
         /// <summary>
         /// Checks whether the asset handle represents a valid asset
         /// </summary>
-        public bool isValid => id != 0;
+        public bool isValid => id != AssetsUtil.INVALID_ID;
 
         /// <summary>
         /// The int is truncated to 16 bits. 70000 becomes 4464, and 65536 becomes 0, the invalid

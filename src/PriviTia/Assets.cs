@@ -83,10 +83,10 @@ namespace PriviTia
         public static IEnumerator InitializeAsync(string id, string addressableLabel = AssetsManager.ADDRESSABLE_LABEL)
         {
             var profile = new ProfilerMarker($"Assets<{typeof(T).Name}>");
-            var locationsMarker = new ProfilerMarker($"Assets<> Get Resource Locations");
-            var loadAssetsMarker = new ProfilerMarker($"Assets<> LoadAssetsAsync");
-            var componentsMarker = new ProfilerMarker($"Assets<> Component stuff");
-            var assetsListMarker = new ProfilerMarker($"Assets<> List processing");
+            var locationsMarker = new ProfilerMarker("Assets<> Get Resource Locations");
+            var loadAssetsMarker = new ProfilerMarker("Assets<> LoadAssetsAsync");
+            var componentsMarker = new ProfilerMarker("Assets<> Component stuff");
+            var assetsListMarker = new ProfilerMarker("Assets<> List processing");
 
 
             // Any state from Initialized upward counts as done, including PreparingForGame and
@@ -143,7 +143,7 @@ namespace PriviTia
                 }
 
                 //Fill from the GameObject assets
-                NativeHashSet<FixedString128> comIds = new NativeHashSet<FixedString128>(128, Allocator.Temp);
+                NativeHashSet<FixedString128> compPaths = new NativeHashSet<FixedString128>(128, Allocator.Temp);
                 foreach (var goAsset in Assets<GameObject>._assets)
                 {
                     // Returns the shared _cachedComps list, overwritten on the next call, so it
@@ -156,21 +156,21 @@ namespace PriviTia
                             asset = comsOfTypeT[i], path = AssetsUtil.GetComponentPathFromAssetPath(goAsset.path, ((IAssetsComponent)comsOfTypeT[i]).assetsCompId)
                         };
 
-                        if (comIds.Contains(entry.path))
+                        if (compPaths.Contains(entry.path))
                         {
-                            var other = _assets.Find((o => o.path == entry.path));
+                            var other = _assets.Find(o => o.path == entry.path);
                             Debug.LogError($"Duplicate path ({entry.path}) for component {comsOfTypeT[i]}. Asset {other.asset} is already mapped to the path.", comsOfTypeT[i]);
-                            comIds.Dispose();
+                            compPaths.Dispose();
                             initialization = AssetsInitialization.None;
                             yield break;
                         }
 
-                        comIds.Add(entry.path);
+                        compPaths.Add(entry.path);
                         _assets.Add(entry);
                     }
                 }
 
-                comIds.Dispose();
+                compPaths.Dispose();
             }
             else
             {
@@ -178,9 +178,9 @@ namespace PriviTia
                 Type t = typeof(T);
                 // Sub-asset types are located through their main asset type, since locations are
                 // grouped by the resource type of the main asset.
-                if (AssetsLoadSettings.subassetToMainAssetTypeMap.TryGetValue(t, out var newT))
+                if (AssetsLoadSettings.subassetToMainAssetTypeMap.TryGetValue(t, out var mainAssetType))
                 {
-                    t = newT;
+                    t = mainAssetType;
                 }
                 
                 foreach (KeyValuePair<Type, List<IResourceLocation>> resourceLocationPair in AssetsManager.resourceLocationsByType)
@@ -217,7 +217,7 @@ namespace PriviTia
                                     string assetPath = path;
                                     // Filtering uses the location address, before any sub-asset
                                     // suffix is added.
-                                    if (!ShouldIgnore(asset, (FixedString128)path))
+                                    if (!ShouldIgnore(asset, path))
                                     {
                                         // Sub-assets named with a leading "~" get their name
                                         // appended, e.g. "Items/Sword" and "~Icon" give
@@ -229,7 +229,7 @@ namespace PriviTia
 
                                         AssetEntry entry = default;
                                         entry.asset = asset;
-                                        entry.path = (FixedString128)assetPath;
+                                        entry.path = assetPath;
                                         if (!_assets.Contains(entry))
                                         {
                                             _assets.Add(entry);
@@ -251,11 +251,11 @@ namespace PriviTia
                             {
                                 string path = locations[j].PrimaryKey;
                                 var asset = handle.Result[j];
-                                if (!ShouldIgnore(asset, (FixedString128)path))
+                                if (!ShouldIgnore(asset, path))
                                 {
                                     AssetEntry entry = default;
                                     entry.asset = asset;
-                                    entry.path = (FixedString128)path;
+                                    entry.path = path;
                                     if (!_assets.Contains(entry))
                                     {
                                         _assets.Add(entry);
@@ -329,7 +329,7 @@ namespace PriviTia
 
                 foreach (var entry in _assets)
                 {
-                    if (!existingTable.TryGetAssetId(entry.path, out ushort existing))
+                    if (!existingTable.TryGetAssetId(entry.path, out ushort id))
                     {
                         // Only checked for paths new to the table; paths already in the table keep
                         // their id.
@@ -340,14 +340,14 @@ namespace PriviTia
                         }
                         
                         // ushort ids: past 65535 the counter wraps to 0 and would reuse ids.
-                        existing = nextGlobalId++;
-                        existingTable.table[new HashedAssetPath(entry.path)] = existing;
+                        id = nextGlobalId++;
+                        existingTable.table[new HashedAssetPath(entry.path)] = id;
                     }
 
-                    _toAssets[existing] = entry;
-                    _toIds[entry.asset] = existing;
+                    _toAssets[id] = entry;
+                    _toIds[entry.asset] = id;
 
-                    _pathToId[new HashedAssetPath(entry.path)] = existing;
+                    _pathToId[new HashedAssetPath(entry.path)] = id;
                 }
 
                 existingTable.nextGlobalId.SetValue(nextGlobalId);
@@ -552,7 +552,7 @@ namespace PriviTia
         /// </summary>
         public static bool TryGetPath(AssetHandle<T> handle, out FixedString128 path)
         {
-            if (_toAssets.TryGetValue((int)handle.id, out AssetEntry entry))
+            if (_toAssets.TryGetValue(handle.id, out AssetEntry entry))
             {
                 path = entry.path;
                 return true;

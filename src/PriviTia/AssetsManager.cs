@@ -68,14 +68,14 @@ namespace PriviTia
 			// Locate gives no list when no location carries the label.
 			for (int i = 0; resourceLocations != null && i < resourceLocations.Count; i++)
 			{
-				IResourceLocation locator = resourceLocations[i];
-				Type resourceType = locator.ResourceType;
+				IResourceLocation location = resourceLocations[i];
+				Type resourceType = location.ResourceType;
 				if (!resourceLocationsByType.TryGetValue(resourceType, out var groups))
 				{
 					groups = new List<IResourceLocation>();
 					resourceLocationsByType[resourceType] = groups;
 				}
-				groups.Add(locator);
+				groups.Add(location);
 			}
 		}
 
