@@ -10,10 +10,7 @@ using UnityEngine.Profiling;
 /// </summary>
 public static class ProfilerAccumulator
 {
-    /// <summary>
-    /// The name reads as nanos-to-ms, but the value is a divisor: 3,000,000 ns / 1e6 = 3 ms.
-    /// </summary>
-    private const double NANO_TO_MILLISECOND = 1000000.0f;
+    private const double NANOSECONDS_PER_MILLISECOND = 1000000.0;
     private static Dictionary<string, Recorder> _recorders = new Dictionary<string, Recorder>();
     private static List<string> _labels = new List<string>();
 
@@ -53,7 +50,7 @@ public static class ProfilerAccumulator
     {
         // Throws KeyNotFoundException for a label never passed to Record.
         var recorder = _recorders[label];        
-        return new RecordedResult(label, recorder.sampleBlockCount, recorder.elapsedNanoseconds / NANO_TO_MILLISECOND); ;
+        return new RecordedResult(label, recorder.sampleBlockCount, recorder.elapsedNanoseconds / NANOSECONDS_PER_MILLISECOND);
     }
     public static RecordedResult GetResult(CustomSampler sampler)
     {

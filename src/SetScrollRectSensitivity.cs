@@ -10,9 +10,6 @@ public class SetScrollRectSensitivity : MonoBehaviour
     private const float WINDOWS_MULTIPLIER = 16.0f;
     void Awake()
     {
-        float targetSensitivity = 1.0f;
-        targetSensitivity *= WINDOWS_MULTIPLIER;
-
-        GetComponent<ScrollRect>().scrollSensitivity *= targetSensitivity;
+        GetComponent<ScrollRect>().scrollSensitivity *= WINDOWS_MULTIPLIER;
     }
 }

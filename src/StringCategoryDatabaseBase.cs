@@ -68,7 +68,7 @@ public abstract class StringCategoryDatabaseBase<IdType> : ScriptableObject wher
         if (!stringToId.TryGetValue(str, out IdType id))
         {
             Debug.LogWarning("String " + str + " not found in String Database!");
-            return default(IdType);
+            return invalidId;
         }
         return id;
     }

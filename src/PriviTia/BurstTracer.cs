@@ -15,7 +15,7 @@ namespace PriviTia {
 		private static void VerifyThreadIndex(int threadIndex) {
 			// Thread indices from 0 to 127 are accepted, and 128 or more throws.
 			if (threadIndex >= 128) {
-				throw new IndexOutOfRangeException($"Thread index supplied larger than max!");
+				throw new IndexOutOfRangeException("Thread index supplied larger than max!");
 			}
 		}
 

@@ -22,7 +22,7 @@ namespace PriviTia
                 for (int i = 0; i < bytes1.size; i++)
                 {
                     byte b1 = UnsafeUtility.ReadArrayElement<byte>(UnsafeUtility.AddressOf(ref bytes1), i);
-                    byte b2 = UnsafeUtility.ReadArrayElement<byte>(UnsafeUtility.AddressOf(ref bytes2), i);;
+                    byte b2 = UnsafeUtility.ReadArrayElement<byte>(UnsafeUtility.AddressOf(ref bytes2), i);
                     byte r = (byte)(b1 & b2);
                     UnsafeUtility.WriteArrayElement<byte>(UnsafeUtility.AddressOf(ref result), i, r);
                 }
@@ -40,7 +40,7 @@ namespace PriviTia
                 for (int i = 0; i < bytes1.size; i++)
                 {
                     byte b1 = UnsafeUtility.ReadArrayElement<byte>(UnsafeUtility.AddressOf(ref bytes1), i);
-                    byte b2 = UnsafeUtility.ReadArrayElement<byte>(UnsafeUtility.AddressOf(ref bytes2), i);;
+                    byte b2 = UnsafeUtility.ReadArrayElement<byte>(UnsafeUtility.AddressOf(ref bytes2), i);
                     byte r = (byte)(b1 | b2);
                     UnsafeUtility.WriteArrayElement<byte>(UnsafeUtility.AddressOf(ref result), i, r);
                 }
@@ -58,7 +58,7 @@ namespace PriviTia
                 for (int i = 0; i < bytes1.size; i++)
                 {
                     byte b1 = UnsafeUtility.ReadArrayElement<byte>(UnsafeUtility.AddressOf(ref bytes1), i);
-                    byte b2 = UnsafeUtility.ReadArrayElement<byte>(UnsafeUtility.AddressOf(ref bytes2), i);;
+                    byte b2 = UnsafeUtility.ReadArrayElement<byte>(UnsafeUtility.AddressOf(ref bytes2), i);
                     byte r = (byte)(b1 ^ b2);
                     UnsafeUtility.WriteArrayElement<byte>(UnsafeUtility.AddressOf(ref result), i, r);
                 }

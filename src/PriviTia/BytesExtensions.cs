@@ -34,7 +34,7 @@ namespace PriviTia
         public static void Set<T>(this ref Bytes128 bytes, T value) where T : struct { Set<Bytes128, T>(ref bytes, value); }
         public static T Get<T>(this ref Bytes128 bytes) where T : struct { return Get<Bytes128, T>(ref bytes); }
         public static void Set<T>(this ref Bytes256 bytes, T value) where T : struct { Set<Bytes256, T>(ref bytes, value); }
-        public static T Get<T>(this ref Bytes256 bytes) where T : struct { return Get<Bytes256, T>(ref bytes);; }
+        public static T Get<T>(this ref Bytes256 bytes) where T : struct { return Get<Bytes256, T>(ref bytes); }
         public static void Set<T>(this ref Bytes512 bytes, T value) where T : struct { Set<Bytes512, T>(ref bytes, value); }
         public static T Get<T>(this ref Bytes512 bytes) where T : struct { return Get<Bytes512, T>(ref bytes); }
 

@@ -16,7 +16,7 @@ namespace PriviTia {
 		private static int _lastIndentLevel;
 		const string INDENT_STR = "  ";
 
-		public static void SetStream(System.IO.Stream stream) {
+		public static void SetStream(Stream stream) {
 			lock (_stream) {
 				_stream.SetStream(stream);
 			}
@@ -65,7 +65,7 @@ namespace PriviTia {
 		[BurstDiscard]
 		public static void IncrementIndent() {
 			lock (_stream) {
-				_indentLevel = _indentLevel + 1;
+				_indentLevel++;
 			}
 		}
 
@@ -129,7 +129,7 @@ namespace PriviTia {
 			_getPath = getPath;
 		}
 
-		public void SetStream(System.IO.Stream newStream) {
+		public void SetStream(Stream newStream) {
 			if (stream != null) {
 				writer.Dispose();
 				stream.Dispose();
@@ -142,8 +142,8 @@ namespace PriviTia {
 		public void Write(string msg) {
 			if (stream == null) {
 				string path = _getPath();
-				var stream = GGFileIO.OpenStream(GGFileIO.GetHandle(FileIOLocation.GameData, path), FileAccessType.Write);
-				SetStream(stream);
+				var fileStream = GGFileIO.OpenStream(GGFileIO.GetHandle(FileIOLocation.GameData, path), FileAccessType.Write);
+				SetStream(fileStream);
 			}
 			writer.WriteLine(msg);
 			writer.Flush();
