@@ -264,8 +264,8 @@ namespace PriviTia.Math
 			
 			// From outside, this picks the near intersection (tca - thc). From inside it would
 			// pick the far one.
-			float diff = d2 > r2 ? -1 : 1;
-			float dist = (tca + diff * thc);
+			float rootSign = d2 > r2 ? -1 : 1;
+			float dist = (tca + rootSign * thc);
 
 			hitDistance = dist;
 			return dist <= distance;
@@ -355,12 +355,12 @@ namespace PriviTia.Math
 
 		public static bool DoesAABBBoxOverlap(bounds aabb, float2 boxPos, float2 boxSize, float boxAngleDegrees, out float2 normal, out float penetration)
 		{
-			spinor rotation2 = spinor.FromDegrees(boxAngleDegrees);
+			spinor rotation = spinor.FromDegrees(boxAngleDegrees);
 
 			return DoesBoxBoxOverlap
 			(
 				GetAABBCornersAndNormals(aabb),
-				GetBoxCornersAndNormals(boxPos, boxSize, rotation2),
+				GetBoxCornersAndNormals(boxPos, boxSize, rotation),
 
 				out normal, out penetration
 			);

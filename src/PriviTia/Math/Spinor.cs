@@ -34,8 +34,7 @@ namespace PriviTia.Math {
         }
 
         public static spinor FromRadians(float angleRadians) {
-            var angle = angleRadians;
-            return new spinor(math.cos(angle), math.sin(angle));
+            return new spinor(math.cos(angleRadians), math.sin(angleRadians));
         }
 
         /// <summary>

@@ -155,7 +155,7 @@ namespace PriviTia.Math {
             // origin, the exit distance is reported.
             if (t1 >= t0 && t1 >= 0.0f) {
                 distance = t0 < 0.0f ? t1 : t0;
-                return t1 >= t0 && t1 >= 0.0f;
+                return true;
             }
 
             distance = 0.0f;

@@ -131,7 +131,7 @@ namespace PriviTia.Misc
 			_count = 0;
 		}
 
-		public bool Contains(T item) => IndexOf(item) != -1;
+		public bool Contains(T item) => IndexOf(item) != NO_INDEX;
 
 		public void CopyTo(T[] array, int arrayIndex)
 		{
@@ -145,7 +145,7 @@ namespace PriviTia.Misc
 		public bool Remove(T item)
 		{
 			int index = IndexOf(item);
-			if(index != -1)
+			if(index != NO_INDEX)
 			{
 				RemoveAt(index);
 				return true;
@@ -162,7 +162,7 @@ namespace PriviTia.Misc
 					return i;
 				}
 			}
-			return -1;
+			return NO_INDEX;
 		}
 
 		/// <summary>

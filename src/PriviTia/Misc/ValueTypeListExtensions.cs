@@ -7,9 +7,9 @@ namespace PriviTia.Misc
         /// <summary>
         /// Fisher-Yates shuffle over the first Count items.
         /// </summary>
-        public static void Randomize<T>(this ref ValueTypeList2<T> array, ref Random r) where T : struct
+        public static void Randomize<T>(this ref ValueTypeList2<T> list, ref Random r) where T : struct
         {
-            int n = array.Count;
+            int n = list.Count;
 
             // Lists of zero or one item are left as they are, and the random source is not
             // advanced.
@@ -21,15 +21,15 @@ namespace PriviTia.Misc
                 // for Count 4 the draws cover 0..3, 0..2 and 0..1.
                 int k = r.NextInt(0, n + 1);
 
-                T value = array[k];
-                array[k] = array[n];
-                array[n] = value;
+                T value = list[k];
+                list[k] = list[n];
+                list[n] = value;
             }
         }
 
-        public static void Randomize<T>(this ref ValueTypeList4<T> array, ref Random r) where T : struct
+        public static void Randomize<T>(this ref ValueTypeList4<T> list, ref Random r) where T : struct
         {
-            int n = array.Count;
+            int n = list.Count;
 
             while (n > 1)
             {
@@ -37,15 +37,15 @@ namespace PriviTia.Misc
 
                 int k = r.NextInt(0, n + 1);
 
-                T value = array[k];
-                array[k] = array[n];
-                array[n] = value;
+                T value = list[k];
+                list[k] = list[n];
+                list[n] = value;
             }
         }
 
-        public static void Randomize<T>(this ref ValueTypeList8<T> array, ref Random r) where T : struct
+        public static void Randomize<T>(this ref ValueTypeList8<T> list, ref Random r) where T : struct
         {
-            int n = array.Count;
+            int n = list.Count;
 
             while (n > 1)
             {
@@ -53,15 +53,15 @@ namespace PriviTia.Misc
 
                 int k = r.NextInt(0, n + 1);
 
-                T value = array[k];
-                array[k] = array[n];
-                array[n] = value;
+                T value = list[k];
+                list[k] = list[n];
+                list[n] = value;
             }
         }
 
-        public static void Randomize<T>(this ref ValueTypeList16<T> array, ref Random r) where T : struct
+        public static void Randomize<T>(this ref ValueTypeList16<T> list, ref Random r) where T : struct
         {
-            int n = array.Count;
+            int n = list.Count;
 
             while (n > 1)
             {
@@ -69,9 +69,9 @@ namespace PriviTia.Misc
 
                 int k = r.NextInt(0, n + 1);
 
-                T value = array[k];
-                array[k] = array[n];
-                array[n] = value;
+                T value = list[k];
+                list[k] = list[n];
+                list[n] = value;
             }
         }
     }
